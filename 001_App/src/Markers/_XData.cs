@@ -151,7 +151,7 @@ namespace Licensing
 
     public LicenseChecker Checker;
 
-    public static ProgressWindow2 ActiveProgress = null;
+    public static ProgressWindow2 ActiveProgress;
 
     public static WindowHost LicenseHost { get; set; }
 
@@ -160,6 +160,8 @@ namespace Licensing
     public static Dictionary<Guid, string> WindowTokens = new Dictionary<Guid, string>();
 
     public static string BasePath = StringTable.Lookup011();
+
+    public static WpfStartup StartupHelper = new WpfStartup();
 
     /// <summary>
     /// Add-in class constructor
@@ -221,7 +223,7 @@ namespace Licensing
       DocumentsPath = Path.Combine(documents, ProductName + StringTable.Lookup010());
 
       // This call runs last, so all fields and paths are set before Activation reads them.
-      ActivationCode = Activation.GetActivationCode();
+      ActivationCode = Activation.GetMasterRecordPath();
     }
 
     /// <summary>
@@ -267,7 +269,7 @@ namespace Licensing
         case LicCheckResult.ValidTrial:
           // The activation window appears only when a notice exists and no line of the licence
           // file equals it exactly. A missing licence file counts as not shown.
-          var notice = Activation.GetActivationNotice(AddinVersion);
+          var notice = Activation.GetLatestVersion(AddinVersion);
           if (notice != null)
             // check if shown already
             if (!File.Exists(LicenseFilePath
@@ -303,8 +305,8 @@ namespace Licensing
     /// </summary>
     internal void SaveActivation(string code)
     {
-      Activation.SetActivation(code);
-      Activation.SetActivated(true);
+      Activation.SetMasterRecordPath(code);
+      Activation.DebugChecker2(true);
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ namespace ProgressDialogs
 		{
 			if (this.DontShowCheckBox.IsChecked.GetValueOrDefault())
 			{
-				Exporter.ResetXmlVisibityPropertyToNo(Message);
+				Exporter.SilentDebug(Message);
 			}
 			this.Close();
 		}

@@ -28,7 +28,7 @@ namespace ProgressDialogs
             Client = manager;
             Validator = checker;
             this.MessageText.Text = State.ProductName;
-            System.Windows.Media.FontFamily fontFamily = UiHelpers.GetFont();
+            System.Windows.Media.FontFamily fontFamily = UiHelpers.GetFontFamily();
             this.TitleText.FontFamily = fontFamily;
             this.MessageText.FontFamily = fontFamily;
             switch (result)
@@ -90,7 +90,7 @@ namespace ProgressDialogs
 
         private void ActivateButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (!LicenseManager.IsOnline())
+            if (!LicenseManager.IsInternetConnected())
             {
                 TaskDialog.Show(StringTable.Lookup039(), StringTable.Lookup040());
             }
@@ -102,12 +102,12 @@ namespace ProgressDialogs
                 val[StringTable.Lookup042()] = text;
                 val[StringTable.Lookup043()] = State.Release;
                 val[StringTable.Lookup044()] = AddinLicense.SettingsKey;
-                HttpResult response = Client.SendRequest(url, val);
-                if (response.Content == LicenseManager.ErrorContent)
+                ApiResponse response = Client.RequestWithRetries(url, val);
+                if (response.ErrorMessage == LicenseManager.ErrorContent)
                 {
-                    Client.ReportError(State.ActivationCode, StringTable.Lookup046());
+                    Client.PostFailedRequest(State.ActivationCode, StringTable.Lookup046());
                 }
-                string content = response.Content;
+                string content = response.ErrorMessage;
                 if (content.Contains(StringTable.Lookup047()))
                 {
                     MessageBox.Show(StringTable.Lookup048());
@@ -160,7 +160,7 @@ namespace ProgressDialogs
                         string id3 = ids[2];
                         string id4 = ids[3];
                         string id5 = ids[4];
-                        result = Client.ActivateWithHardware(text, num2, id1, id2, id3, id4, id5);
+                        result = Client.RequestDeviceLicence(text, num2, id1, id2, id3, id4, id5);
                     }
                 }
                 else if (text2 == StringTable.Lookup061())
@@ -180,7 +180,7 @@ namespace ProgressDialogs
                         MessageBox.Show(StringTable.Lookup064());
                         return;
                     }
-                    result = Client.ActivateNetwork(true, text, text2, text3, num2);
+                    result = Client.RequestCompanyLicence(true, text, text2, text3, num2);
                 }
                 if (result)
                 {
@@ -193,7 +193,7 @@ namespace ProgressDialogs
 
         private void TrialButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (!LicenseManager.IsOnline())
+            if (!LicenseManager.IsInternetConnected())
             {
                 TaskDialog.Show(StringTable.Lookup065(), StringTable.Lookup040());
             }
@@ -207,37 +207,37 @@ namespace ProgressDialogs
                 string url = System.Uri.EscapeUriString(StringTable.Lookup066());
                 dynamic val = new JObject();
                 val[StringTable.Lookup042()] = text;
-                val[StringTable.Lookup067()] = Client.EncodeIds(State.LastError);
+                val[StringTable.Lookup067()] = Client.EncodeBase64(State.LastError);
                 val[StringTable.Lookup044()] = AddinLicense.SettingsKey;
-                HttpResult response = Client.SendRequest(url, val);
-                if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+                ApiResponse response = Client.RequestWithRetries(url, val);
+                if (response.HttpStatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     MessageBox.Show(StringTable.Lookup068());
                 }
-                else if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                else if (response.HttpStatusCode == System.Net.HttpStatusCode.InternalServerError)
                 {
                     MessageBox.Show(StringTable.Lookup069());
                 }
-                else if (response.Content == LicenseManager.ErrorContent)
+                else if (response.ErrorMessage == LicenseManager.ErrorContent)
                 {
                     MessageBox.Show(StringTable.Lookup069());
-                    Client.ReportError(State.ActivationCode, StringTable.Lookup070());
+                    Client.PostFailedRequest(State.ActivationCode, StringTable.Lookup070());
                 }
                 else
                 {
-                    string content = response.Content;
+                    string content = response.ErrorMessage;
                     if (content.Contains(StringTable.Lookup071()))
                     {
                         MessageBox.Show(StringTable.Lookup072());
                     }
                     else
                     {
-                        if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                        if (response.HttpStatusCode != System.Net.HttpStatusCode.OK)
                         {
                             return;
                         }
                         MessageBox.Show(StringTable.Lookup073());
-                        Client.SaveTrial(text);
+                        Client.SetMasterRecordPath(text);
                         this.Close();
                     }
                 }

@@ -252,7 +252,7 @@ namespace ProgressDialogs
         private void OpenFolderButton_Click(object sender, RoutedEventArgs e)
         {
             if (Directory.Exists(outputFolderPath))
-                FolderLauncher.OpenFolder(outputFolderPath);
+                FolderLauncher.OpenLocation(outputFolderPath);
         }
 
         private void ViewLogButton_Click(object sender, RoutedEventArgs e)

@@ -138,7 +138,7 @@ namespace ProgressDialogs
         private void CompleteOpenFolderButton_Click(object sender, RoutedEventArgs e)
         {
             if (Directory.Exists(InputfilePath))
-                FolderLauncher.OpenFolder(InputfilePath);
+                FolderLauncher.OpenLocation(InputfilePath);
         }
 
         private void ViewLogFileButton_Click(object sender, RoutedEventArgs e)

@@ -198,7 +198,7 @@ namespace ProgressDialogs
 					System.Windows.MessageBox.Show(StringTable.Lookup083());
 					return;
 				}
-				LicenseManager.ExportXml<ResultItem>(this.ResultGrid, fileDialog.FileName);
+				LicenseManager.ExportToExcelFromCollection<ResultItem>(this.ResultGrid, fileDialog.FileName);
 				System.Windows.MessageBox.Show(StringTable.Lookup084());
 			}
 		}

@@ -30,7 +30,7 @@ namespace ProgressDialogs
             LicenceValidator = validator;
             PathText.Text = AppSettings.ProductName;
 
-            var fontFamily = App.Security.UiHelpers.TitleFont();
+            var fontFamily = App.Security.UiHelpers.GetFontFamily();
             LabelText.FontFamily = fontFamily;
             PathText.FontFamily = fontFamily;
 
@@ -41,8 +41,8 @@ namespace ProgressDialogs
             try { Close(); }
             catch (Exception ex)
             {
-                MessageBox.Show(Resources.StringTable.Lookup092() + Environment.NewLine + Environment.NewLine +
-                    Resources.StringTable.Lookup093() + Environment.NewLine + ex.Message);
+                MessageBox.Show(global::Resources.StringTable.Lookup092() + Environment.NewLine + Environment.NewLine +
+                    global::Resources.StringTable.Lookup093() + Environment.NewLine + ex.Message);
             }
         }
 
@@ -52,73 +52,73 @@ namespace ProgressDialogs
         private void ActivateButton_Click(object sender, RoutedEventArgs args)
         {
             //Если ключ не был установлен ранее, то пользователь не сможет ввести верный код с сайта
-            if (!App.WpfUtilities.LicenseManager.HasHardwareKey())
+            if (!App.WpfUtilities.LicenseManager.IsInternetConnected())
             {
-                TaskDialog.Show(Resources.StringTable.Lookup039(), Resources.StringTable.Lookup040());
+                TaskDialog.Show(global::Resources.StringTable.Lookup039(), global::Resources.StringTable.Lookup040());
                 return;
             }
 
             string userCode = CodeBox.Text.Trim();
 
-            string address = Uri.EscapeUriString(Resources.StringTable.Lookup041());
+            string address = Uri.EscapeUriString(global::Resources.StringTable.Lookup041());
             dynamic data = new JObject
             {
-                {Resources.StringTable.Lookup042(), userCode},
-                {Resources.StringTable.Lookup043(), AppSettings.Release},
-                {Resources.StringTable.Lookup044(), Licensing.AddinLicense.SettingsKey}
+                {global::Resources.StringTable.Lookup042(), userCode},
+                {global::Resources.StringTable.Lookup043(), AppSettings.Release},
+                {global::Resources.StringTable.Lookup044(), Licensing.AddinLicense.SettingsKey}
             };
 
 
             //Отправка данных на сервер
-            App.WpfUtilities.HttpResult result = LicenceService.PostData(address, data);
+            App.WpfUtilities.ApiResponse result = LicenceService.RequestWithRetries(address, data);
 
-            if (result.Content == App.WpfUtilities.LicenseManager.ErrorContent)
+            if (result.ErrorMessage == App.WpfUtilities.LicenseManager.ErrorContent)
             {
-                LicenceService.SetServerStatus(AppSettings.ActivationCode, Resources.StringTable.Lookup046());
+                LicenceService.PostFailedRequest(AppSettings.ActivationCode, global::Resources.StringTable.Lookup046());
             }
 
             //Приём ответа от сервера и обработка полученной информации
-            string content = result.Content;
+            string content = result.ErrorMessage;
 
-            if (content.Contains(Resources.StringTable.Lookup047()))
-                MessageBox.Show(Resources.StringTable.Lookup048());
-            else if (content.Contains(Resources.StringTable.Lookup049()))
-                MessageBox.Show(Resources.StringTable.Lookup023());
-            else if (content.Contains(Resources.StringTable.Lookup050()))
-                MessageBox.Show(Resources.StringTable.Lookup051());
+            if (content.Contains(global::Resources.StringTable.Lookup047()))
+                MessageBox.Show(global::Resources.StringTable.Lookup048());
+            else if (content.Contains(global::Resources.StringTable.Lookup049()))
+                MessageBox.Show(global::Resources.StringTable.Lookup023());
+            else if (content.Contains(global::Resources.StringTable.Lookup050()))
+                MessageBox.Show(global::Resources.StringTable.Lookup051());
             else
             {
                 JObject json = JObject.Parse(content);
                 Dictionary<string, string> values = json.ToObject<Dictionary<string, string>>();
-                int deviceLimit = int.Parse(values[Resources.StringTable.Lookup052()]);
-                int deviceCount = int.Parse(values[Resources.StringTable.Lookup053()]);
-                string licenseType = values[Resources.StringTable.Lookup054()];
-                string deviceId = values[Resources.StringTable.Lookup055()];
-                bool usesSettingsKey = !values[Resources.StringTable.Lookup044()].ToLower().Contains(Resources.StringTable.Lookup056());
+                int deviceLimit = int.Parse(values[global::Resources.StringTable.Lookup052()]);
+                int deviceCount = int.Parse(values[global::Resources.StringTable.Lookup053()]);
+                string licenseType = values[global::Resources.StringTable.Lookup054()];
+                string deviceId = values[global::Resources.StringTable.Lookup055()];
+                bool usesSettingsKey = !values[global::Resources.StringTable.Lookup044()].ToLower().Contains(global::Resources.StringTable.Lookup056());
                 string activeKey = usesSettingsKey ? Licensing.AddinLicense.SettingsKey : AppSettings.ProductName;
                 Licensing.AddinLicense.SearchPaths = new List<string>
                 {
-                    Licensing.AddinLicense.BasePath + Resources.StringTable.Lookup009() + activeKey
+                    Licensing.AddinLicense.BasePath + global::Resources.StringTable.Lookup009() + activeKey
                 };
                 string staleKey = !usesSettingsKey ? Licensing.AddinLicense.SettingsKey : AppSettings.ProductName;
-                App.Registry.RegistryHelper.DeleteRegistryKey(Licensing.AddinLicense.BasePath + Resources.StringTable.Lookup009() + staleKey);
+                App.Registry.RegistryHelper.DeleteRegistryKey(Licensing.AddinLicense.BasePath + global::Resources.StringTable.Lookup009() + staleKey);
                 bool activated = false;
 
-                if (licenseType == Resources.StringTable.Lookup057())
+                if (licenseType == global::Resources.StringTable.Lookup057())
                 {
                     //Если у пользователя маскимальное кол-во подключенных ПК, то он заблокируется даже если его ПК авторизован
                     if (deviceCount >= deviceLimit & usesSettingsKey)
                     {
-                        MessageBox.Show(Resources.StringTable.Lookup058());
+                        MessageBox.Show(global::Resources.StringTable.Lookup058());
                         return;
                     }
                     //Чтобы пользователь не смог активировать лицензию "бессмертную", он проходит проверку текущего наличия ПК в списке 
-                    string registeredHardware = values[Resources.StringTable.Lookup059()];
+                    string registeredHardware = values[global::Resources.StringTable.Lookup059()];
                     if (registeredHardware != null)
                     {
                         if (!LicenceValidator.MatchesHardware(registeredHardware))
                         {
-                            MessageBox.Show(Resources.StringTable.Lookup094());
+                            MessageBox.Show(global::Resources.StringTable.Lookup094());
                             return;
                         }
                         activated = true;
@@ -133,18 +133,18 @@ namespace ProgressDialogs
                         string thirdId = ids[2];
                         string fourthId = ids[3];
                         string fifthId = ids[4];
-                        activated = LicenceService.RegisterDevice(userCode, deviceCount, firstId, secondId, thirdId, fourthId, fifthId);
+                        activated = LicenceService.RequestDeviceLicence(userCode, deviceCount, firstId, secondId, thirdId, fourthId, fifthId);
                     }
                 }
-                else if (licenseType == Resources.StringTable.Lookup061())
+                else if (licenseType == global::Resources.StringTable.Lookup061())
                 {
                     //Определяем тариф пользователя
                     if (!(deviceCount < deviceLimit))
                     {
-                        MessageBox.Show(Resources.StringTable.Lookup062());
+                        MessageBox.Show(global::Resources.StringTable.Lookup062());
                         return;
                     }
-                    string currentDeviceId = LicenceService.GetDeviceId();
+                    string currentDeviceId = LicenceService.GetDomain();
                     
                     if (deviceId == null || deviceId.Length == 0)
                     {
@@ -152,9 +152,9 @@ namespace ProgressDialogs
                     }
                     else if (deviceId != currentDeviceId)
                     {
-                        if (deviceId.ToLower() != Resources.StringTable.Lookup063()) { MessageBox.Show(Resources.StringTable.Lookup064()); return; }
+                        if (deviceId.ToLower() != global::Resources.StringTable.Lookup063()) { MessageBox.Show(global::Resources.StringTable.Lookup064()); return; }
                     }
-                    activated = LicenceService.ActivateSubscription(true, userCode, licenseType, deviceId, deviceCount);
+                    activated = LicenceService.RequestCompanyLicence(true, userCode, licenseType, deviceId, deviceCount);
                 }
                 if (activated)
                 {
@@ -168,7 +168,7 @@ namespace ProgressDialogs
         private void CodeBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs args)
         {
             var textBox = sender as System.Windows.Controls.TextBox;
-            if (textBox.Text == Resources.StringTable.Lookup074())
+            if (textBox.Text == global::Resources.StringTable.Lookup074())
             {
                 textBox.Text = String.Empty;
             }
@@ -176,32 +176,32 @@ namespace ProgressDialogs
 
         private void TrialButton_Click(object sender, RoutedEventArgs args)
         {
-            if (!App.WpfUtilities.LicenseManager.HasHardwareKey())
-                MessageBox.Show(Resources.StringTable.Lookup095());
-            string deviceId = LicenceService.GetDeviceId();
-            string systemIds = string.Join(Resources.StringTable.Lookup002(), App.WpfUtilities.SystemIdentifier.GetAllIds());
-            string address = Uri.EscapeUriString(Resources.StringTable.Lookup096());
+            if (!App.WpfUtilities.LicenseManager.IsInternetConnected())
+                MessageBox.Show(global::Resources.StringTable.Lookup095());
+            string deviceId = LicenceService.GetDomain();
+            string systemIds = string.Join(global::Resources.StringTable.Lookup002(), App.WpfUtilities.SystemIdentifier.GetAllIds());
+            string address = Uri.EscapeUriString(global::Resources.StringTable.Lookup096());
             dynamic data = new JObject
             {
-                {Resources.StringTable.Lookup097(), AppSettings.ProductName},
-                {Resources.StringTable.Lookup055(), LicenceService.Encode(deviceId)},
-                {Resources.StringTable.Lookup059(), LicenceService.Encode(systemIds)}
+                {global::Resources.StringTable.Lookup097(), AppSettings.ProductName},
+                {global::Resources.StringTable.Lookup055(), LicenceService.EncodeBase64(deviceId)},
+                {global::Resources.StringTable.Lookup059(), LicenceService.EncodeBase64(systemIds)}
             };
-            App.WpfUtilities.HttpResult result = LicenceService.PostData(address, data);
-            string content = result.Content;
-            if (content.Contains(Resources.StringTable.Lookup098()))
+            App.WpfUtilities.ApiResponse result = LicenceService.RequestWithRetries(address, data);
+            string content = result.ErrorMessage;
+            if (content.Contains(global::Resources.StringTable.Lookup098()))
             {
-                MessageBox.Show(Resources.StringTable.Lookup099());
+                MessageBox.Show(global::Resources.StringTable.Lookup099());
                 AppSettings.LicenseStatus = LicCheckResult.ValidTrial;
                 CloseWindow();
             }
-            else if (content.Contains(Resources.StringTable.Lookup100()))
+            else if (content.Contains(global::Resources.StringTable.Lookup100()))
             {
-                MessageBox.Show(Resources.StringTable.Lookup101());
+                MessageBox.Show(global::Resources.StringTable.Lookup101());
             }
             else if (content.Contains(App.WpfUtilities.LicenseManager.ErrorContent))
             {
-                MessageBox.Show(Resources.StringTable.Lookup102());
+                MessageBox.Show(global::Resources.StringTable.Lookup102());
             }
         }
         private void OpenButton_Click(object sender, RoutedEventArgs args)
@@ -212,54 +212,54 @@ namespace ProgressDialogs
             }
             catch (Exception)
             {
-                MessageBox.Show(string.Format(Resources.StringTable.Lookup038(), AppSettings.Edition));
+                MessageBox.Show(string.Format(global::Resources.StringTable.Lookup038(), AppSettings.Edition));
             }
         }
 
         private void RequestButton_Click(object sender, RoutedEventArgs args)
         {
-            if (!App.WpfUtilities.LicenseManager.HasHardwareKey())
+            if (!App.WpfUtilities.LicenseManager.IsInternetConnected())
             {
-                TaskDialog.Show(Resources.StringTable.Lookup065(), Resources.StringTable.Lookup040());
+                TaskDialog.Show(global::Resources.StringTable.Lookup065(), global::Resources.StringTable.Lookup040());
                 return;
             }
             
             string userCode = CodeBox.Text.Trim();
             if (AppSettings.LastError == null)
             {
-                AppSettings.LastError = string.Join(Resources.StringTable.Lookup002(), App.WpfUtilities.SystemIdentifier.GetAllIds());
+                AppSettings.LastError = string.Join(global::Resources.StringTable.Lookup002(), App.WpfUtilities.SystemIdentifier.GetAllIds());
             }
-            string address = Uri.EscapeUriString(Resources.StringTable.Lookup066());
+            string address = Uri.EscapeUriString(global::Resources.StringTable.Lookup066());
             dynamic data = new JObject
             {
-                {Resources.StringTable.Lookup042(), userCode},
-                {Resources.StringTable.Lookup067(), LicenceService.Encode(AppSettings.LastError)},
-                {Resources.StringTable.Lookup044(), Licensing.AddinLicense.SettingsKey}
+                {global::Resources.StringTable.Lookup042(), userCode},
+                {global::Resources.StringTable.Lookup067(), LicenceService.EncodeBase64(AppSettings.LastError)},
+                {global::Resources.StringTable.Lookup044(), Licensing.AddinLicense.SettingsKey}
             };
-            App.WpfUtilities.HttpResult result = LicenceService.PostData(address, data);
+            App.WpfUtilities.ApiResponse result = LicenceService.RequestWithRetries(address, data);
 
-            if (result.StatusCode == HttpStatusCode.NotFound)
+            if (result.HttpStatusCode == HttpStatusCode.NotFound)
             {
-                MessageBox.Show(Resources.StringTable.Lookup068());
+                MessageBox.Show(global::Resources.StringTable.Lookup068());
             }
-            else if (result.StatusCode == HttpStatusCode.InternalServerError)
+            else if (result.HttpStatusCode == HttpStatusCode.InternalServerError)
             {
-                MessageBox.Show(Resources.StringTable.Lookup069());
+                MessageBox.Show(global::Resources.StringTable.Lookup069());
             }
-            else if (result.Content == App.WpfUtilities.LicenseManager.ErrorContent)
+            else if (result.ErrorMessage == App.WpfUtilities.LicenseManager.ErrorContent)
             {
-                MessageBox.Show(Resources.StringTable.Lookup069());
-                LicenceService.SetServerStatus(AppSettings.ActivationCode, Resources.StringTable.Lookup070());
+                MessageBox.Show(global::Resources.StringTable.Lookup069());
+                LicenceService.PostFailedRequest(AppSettings.ActivationCode, global::Resources.StringTable.Lookup070());
             }
             else
             {
-                string content = result.Content;
-                if (content.Contains(Resources.StringTable.Lookup071()))
-                    MessageBox.Show(Resources.StringTable.Lookup072());
-                else if (result.StatusCode == HttpStatusCode.OK)
+                string content = result.ErrorMessage;
+                if (content.Contains(global::Resources.StringTable.Lookup071()))
+                    MessageBox.Show(global::Resources.StringTable.Lookup072());
+                else if (result.HttpStatusCode == HttpStatusCode.OK)
                 {
-                    MessageBox.Show(Resources.StringTable.Lookup073());
-                    LicenceService.SaveUserId(userCode);
+                    MessageBox.Show(global::Resources.StringTable.Lookup073());
+                    LicenceService.SetMasterRecordPath(userCode);
                     Close();
                 }
             }

@@ -267,7 +267,7 @@ namespace ProgressDialogs
       InitializeComponent();
       license = addinLicense;
       TitleText.Text = addinLicense.ProductName;
-      FontFamily fontFamily = UiHelpers.GetTitleFont();
+      FontFamily fontFamily = UiHelpers.GetFontFamily();
       SubtitleText.FontFamily = fontFamily;
       TitleText.FontFamily = fontFamily;
       if (license.LicenseStatus == LicCheckResult.ValidLicence)
@@ -280,7 +280,7 @@ namespace ProgressDialogs
     {
       FolderLauncher
 
-        .Open(
+        .OpenLocation(
 
              e
 
@@ -309,7 +309,7 @@ namespace ProgressDialogs
 
           .Activation
 
-          .Register(license, false))
+          .RequestNewLicence(license, false))
       {
         string text = StringTable.Lookup014();
         MessageBox

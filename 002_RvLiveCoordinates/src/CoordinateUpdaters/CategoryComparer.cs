@@ -18,7 +18,7 @@ namespace CoordinateUpdaters
         /// </summary>
         public int GetHashCode(Category obj)
         {
-            return obj.Id.IntValue();
+            return obj.Id.IntegerValue;
         }
     }
 }

@@ -14,6 +14,8 @@ using Filters;
 
 namespace CoordinateUpdaters
 {
+    using App = RvLiveCoordinates.App;
+
     /// <summary>
     /// Revit dynamic model updater. Only collects ids of added or modified elements; the coordinate
     /// refresh itself runs later from the idle handler.
@@ -45,8 +47,8 @@ namespace CoordinateUpdaters
             Document doc = data.GetDocument();
             MarkerService.ActiveDocument = doc;
 
-            App.Context.doc = doc;
-            App.Context.uiDoc = new UIDocument(doc);
+            App.Context.ActiveDocument = doc;
+            App.Context.ActiveUiDocument = new UIDocument(doc);
 
             List<ParameterBridgeItem> itemList = null;
 
@@ -60,7 +62,7 @@ namespace CoordinateUpdaters
 
             if(!isIdlingHooked)
             {
-                App.Context.uiApp.Idling += MarkerService.OnIdling;
+                App.Context.UiControlledApp.Idling += MarkerService.OnIdling;
                 isIdlingHooked = true;
             }
         }

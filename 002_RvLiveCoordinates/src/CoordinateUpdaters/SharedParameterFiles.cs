@@ -7,6 +7,8 @@ using System.Reflection;
 
 namespace CoordinateUpdaters
 {
+    using App = RvLiveCoordinates.App;
+
     public class SharedParameterFiles 
     {
         /// <summary>
@@ -17,8 +19,8 @@ namespace CoordinateUpdaters
         public static DefinitionFile OpenSharedParameterFile(out string oldPath)
         {
             // user app data folder path
-            string assemblyPath = App.Context.AssemblyPath;
-            var app = App.Context.RvtApp;
+            string assemblyPath = App.Context.AppDataRoot;
+            var app = App.Context.RevitApplication;
             oldPath = app.SharedParametersFilename;
 
             // generated shared param file path
@@ -38,13 +40,13 @@ namespace CoordinateUpdaters
         }
 
         /// <summary>
-        /// Returns the path of a shared parameter file next to the assembly, extracting it from
+        /// Returns the path of a shared parameter file in the user app data folder, extracting it from
         /// resources when it is absent; the Revit setting is left as it is.
         /// </summary>
         public static string GetSharedParameterPath()
         {
             string FileName = StringTable.GetText150();
-            string AppDataPath = Path.Combine(App.Context.AssemblyPath, FileName);
+            string AppDataPath = Path.Combine(App.Context.AppDataRoot, FileName);
 
             if (!File.Exists(AppDataPath))
             {

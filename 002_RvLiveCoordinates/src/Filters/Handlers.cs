@@ -10,20 +10,20 @@ using Autodesk.Revit.UI.Events;
 using CoordinateUpdaters;
 using DocumentKeys;
 using Hosting;
-using Identifiers;
 using Operations;
 using ParamBridgeDialogs;
 using PointModels;
 using ProgressDialogs;
 using Resources;
-using ResultTypes;
-using ResultViews;
+using GardaTra.DataModels;
 using RvLiveCoordinates;
 using RvLiveCoordinates.DataModels;
 using RvLiveCoordinates.ViewModels;
 
 
 namespace Filters {
+    using App = RvLiveCoordinates.App;
+
     public class ActionRequestHandler : RequestHandlerBase<string> {
         public override void Handle(UIApplication uiApp, string request) {
             try {
@@ -117,10 +117,8 @@ namespace Filters {
             List<ParameterBridgeItem> paramBridgeItemList =
                 App.ActiveDocData.ParamBridgesVM.ParamBridgeCollection.ToList();
 
-            GetSchemaAndEntity(paramBridgeItemList);
-
             // With no enabled bridge item nothing is written, but the settings are still saved to
-            // the project by the call above.
+            // the project by the call below, made after WriteMarkers has refreshed the selected ids.
             if (paramBridgeItemList.Where(a => a.Enabled).Count() == 0) {
                 string message = StringTable.GetText033();
                 MessageBox.Show(message, StringTable.GetText034(), MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -128,8 +126,10 @@ namespace Filters {
                 App.IsBusy = true;
                 WriteMarkers(ActiveDocument, paramBridgeItemList);
                 App.IsBusy = false;
-                ShowResults(Results);
+                if (Results.Any()) ShowResults(Results);
             }
+
+            GetSchemaAndEntity(paramBridgeItemList);
         }
 
         /// <summary>
@@ -162,10 +162,10 @@ namespace Filters {
                 string message = StringTable.GetText038();
                 MessageBox.Show(message, StringTable.GetText034(), MessageBoxButton.OK, MessageBoxImage.Warning);
             } else {
-                IProgressDialog pb = AddinContext.GetProgressDialog();
+                var pb = Licensing.AddinLicense.Broker;
 
                 if (!isAutoProcess) {
-                    pb.Start(App.Context, StringTable.GetText039(), elemCount, StringTable.GetText040());
+                    pb.Open(App.Context, StringTable.GetText039(), elemCount, StringTable.GetText040());
                 }
 
                 // One transaction covers all elements, so a failure rolls back every parameter
@@ -184,7 +184,7 @@ namespace Filters {
                 }
 
                 if (!isAutoProcess) {
-                    pb.Close();
+                    pb.Release();
                 }
             }
         }
@@ -205,7 +205,7 @@ namespace Filters {
             docDataEntry.ComputeTransforms(doc);
             docDataEntry.ClearCaches();
 
-            IProgressDialog pb = AddinContext.GetProgressDialog();
+            var pb = Licensing.AddinLicense.Broker;
 
             newMarkers = new List<ElementId>();
 
@@ -213,15 +213,14 @@ namespace Filters {
             // pairs them.
             for (int i = 0; i < paramBridgeItemList.Count; i++) {
                 ParameterBridgeItem paramBridgeItem = paramBridgeItemList[i];
-                if (pb.IsCancelled()) return;
+                if (pb.HasFinished()) return;
 
                 foreach (Element elem in groupedElems[i]) {
                     if (!isAutoProcess) {
-                        if (pb.Step(string.Format(StringTable.GetText041(), elem.Id)) ==
-                            ProgressChoice.Cancel) {
-                            pb.Close();
+                        if (pb.GetStatus(string.Format(StringTable.GetText041(), elem.Id)) ==
+                            Codes.LayoutKind.Fifth) {
                             // Cancelling a step leaves only the current item's loop; the outer
-                            // check on IsCancelled then ends the remaining items.
+                            // check on HasFinished then ends the remaining items.
                             break;
                         }
                     }
@@ -238,13 +237,13 @@ namespace Filters {
                     // Get family name
                     if (elem is FamilyInstance) {
                         FamilySymbol symbol = elem.Document.GetElement(elem.GetTypeId()) as FamilySymbol;
-                        name = DocumentHelper.GetFamilyTypeName(symbol);
+                        name = symbol.FullName();
                     }
 
                     Results.Add(new GardaTra.DataModels.ResultItem {
                         Name = name,
                         Result = result.Label,
-                        Id = CategoryIds.GetIntId(elem.Id),
+                        Id = elem.Id.IntegerValue,
                         Category = elem.Category.Name,
                         ResultType = result.IsFlagged
                             ? ResultOutcome.Success
@@ -255,19 +254,19 @@ namespace Filters {
         }
 
         public static void ShowResults(List<GardaTra.DataModels.ResultItem> results) {
-            App.Context.ResultItems = results;
+            App.Context.Results = results;
             List<SortDescription> sortDescriptions = new List<SortDescription> {
                 new SortDescription(StringTable.GetText035(), ListSortDirection.Ascending)
             };
 
-            int successCount = results.Count(a => a.ResultType == ResultOutcome.Success);
+            int successCount = results.Count(a => a.ResultType == ResultOutcome.Success || a.ResultType == ResultOutcome.Neutral);
             string title = string.Format(StringTable.GetText036(), successCount);
 
-            int failCount = results.Count(a => a.ResultType == ResultOutcome.Failed);
+            int failCount = results.Count(a => a.ResultType == ResultOutcome.Failed || a.ResultType == ResultOutcome.Error);
             // The failure count is added to the title only when at least one element failed.
             if (failCount > 0) title += string.Format(StringTable.GetText037(), failCount);
 
-            ResultsWindow resultsWin = new ResultsWindow(App.Context, sortDescriptions, title);
+            ResultWindow resultsWin = new ResultWindow(App.Context, sortDescriptions, title);
             App.Context.ShowWindow(resultsWin, true);
         }
 
@@ -371,7 +370,7 @@ namespace Filters {
 
         public static void OnIdling(object sender, IdlingEventArgs e) {
             // The handler removes itself first, so each subscription refreshes only once.
-            App.Context.UiControlledApplication.Idling -= OnIdling;
+            App.Context.UiControlledApp.Idling -= OnIdling;
 
             bool liveUpdate;
             // A missing live-update entry does not stop processing; only an explicit false does.
@@ -417,7 +416,7 @@ namespace Filters {
 
         public static void BindSharedParameters() {
             Document doc = App.Context.ActiveDocument;
-            Autodesk.Revit.ApplicationServices.Application app = App.Context.RevitApp;
+            Autodesk.Revit.ApplicationServices.Application app = App.Context.RevitApplication;
             CategorySet catSet = app.Create.NewCategorySet();
 
             foreach (Category cat in doc.Settings.Categories) {
@@ -464,7 +463,7 @@ namespace Filters {
         }
 
         internal static void SetSharedParameterFile() {
-            App.Context.RevitApp.SharedParametersFilename = App.SharedParametersFile;
+            App.Context.RevitApplication.SharedParametersFilename = App.SharedParametersFile;
         }
     }
 }

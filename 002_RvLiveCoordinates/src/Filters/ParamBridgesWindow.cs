@@ -46,7 +46,7 @@ namespace Filters
 
 		private void ParamBridgesWindow_Closed(object sender, EventArgs e)
 		{
-			StateSaver.TryRemoveEventMonitoringId(App.Context.ActiveDocIdPath);
+			StateSaver.TryRemoveEventMonitoringId(DocumentHelper.GetDocumentKey(App.Context.ActiveDocument));
 
 			App.ActiveDocData.Executed = true;
 		}
@@ -268,7 +268,7 @@ namespace Filters
 			int index = viewModel.ParamBridgeCollection.IndexOf(paramBridge);
 
 			// Deep clone the ParamBridge item for the dialog to edit, and then for the result to apply or discard!
-			ParameterBridgeItem bakedParamBridge = (ParameterBridgeItem)CollectionHelpers.DeepClone(paramBridge);
+			ParameterBridgeItem bakedParamBridge = global::App.WpfUtilities.FolderLauncher.DeepCopy(paramBridge);
 
 			ParamBridgeEditDialog dialog = new ParamBridgeEditDialog(bakedParamBridge, viewModel.ExistingFamilyTypeNames);
 			dialog.Owner = this;
@@ -314,12 +314,12 @@ namespace Filters
 
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			App.Context.SaveWindowPlacement(this, WindowId);
+			App.Context.SaveWindowToken(this, WindowId);
 		}
 
 		private void Window_SourceInitialized(object sender, EventArgs e)
 		{
-			App.Context.RestoreWindowPlacement(this, WindowId);
+			App.Context.RestoreWindowToken(this, WindowId);
 		}
 	}
 }

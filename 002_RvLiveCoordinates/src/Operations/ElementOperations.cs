@@ -15,6 +15,8 @@ using GardaTra.DataModels;
 
 namespace Operations
 {
+    using App = RvLiveCoordinates.App;
+
     public static class ElementOperations
     {
         /// <summary>
@@ -25,7 +27,7 @@ namespace Operations
         /// </summary>
         public static void MoveElements(MoveItemScope scope)
         {
-            Document doc = App.Context.Document;
+            Document doc = App.Context.ActiveDocument;
 
             // One coordinate writer is cached per document key; transforms are recomputed and
             // caches cleared on every run so a changed base point is picked up.
@@ -41,13 +43,13 @@ namespace Operations
             var paramBridgeList = App.ActiveDocData.ParamBridgesVM.ParamBridgeCollection.ToList();
             var elementsInBridges = ElementReferenceExtensions.CollectElementsPerItem(paramBridgeList, false, null, out int totalElementCount);
 
-            var progressService = AddinContext.CreateProgress();
-            progressService.ShowDialog(App.Context, StringTable.GetText039(), totalElementCount, StringTable.GetText040(), null, null);
+            var progressService = Licensing.AddinLicense.Broker;
+            progressService.Open(App.Context, StringTable.GetText039(), totalElementCount, StringTable.GetText040(), null, null);
 
             List<ElementId> elementId = null;
             // With the Selected scope only ids in the current selection are processed; otherwise
             // elementId stays null and every bridged element is handled.
-            if (scope == MoveItemScope.Selected) elementId = App.Context.UiDoc.Selection.GetElementIds().ToList();
+            if (scope == MoveItemScope.Selected) elementId = App.Context.ActiveUiDocument.Selection.GetElementIds().ToList();
             var resultCollection = new List<ResultItem>();
             using (Transaction tr = new Transaction(doc, StringTable.GetText105()))
             {
@@ -57,17 +59,16 @@ namespace Operations
 
                 for (int bi = 0; bi < paramBridgeList.Count; bi++)
                 {
-                    if (progressService.IsClosed()) break;
+                    if (progressService.HasFinished()) break;
 
                     var item = paramBridgeList[bi];
 
                     foreach (var el in elementsInBridges[bi])
                     {
-                        if (progressService.ShowProgress(string.Format(StringTable.GetText041(), el.Id)) == ProgressChoice.Cancel)
+                        if (progressService.GetStatus(string.Format(StringTable.GetText041(), el.Id)) == Codes.LayoutKind.Fifth)
                         {
-                            progressService.Close();
                             // This break leaves only the inner loop; the outer loop then stops at
-                            // its IsClosed check, and the transaction still commits what was
+                            // its HasFinished check, and the transaction still commits what was
                             // already done.
                             break;
                         }
@@ -86,6 +87,7 @@ namespace Operations
                         }
 
                         XYZ oldLocation = ElementReferenceExtensions.GetReferencePoint(el, item, out ElementId baseElemId);
+                        if (baseElemId != null) doc.Delete(new List<ElementId> { baseElemId });
 
                         if (oldLocation == null)
                         {
@@ -104,7 +106,7 @@ namespace Operations
                             XYZ diffPoint = point - oldLocation;
                             // A shift shorter than the short-curve tolerance is reported as
                             // unchanged, not moved.
-                            if (diffPoint.GetLength() < App.Context.Options.ShortCurveTolerance)
+                            if (diffPoint.GetLength() < App.Context.RevitApplication.ShortCurveTolerance)
                             {
                                 resultItem.ResultType = ResultOutcome.Neutral;
                                 resultItem.Result = StringTable.GetText108();
@@ -168,7 +170,7 @@ namespace Operations
                     {
                         // Two endpoints closer than the tolerance cannot form a bound line, so the
                         // move is reported as an error.
-                        if (start.DistanceTo(end) < App.Context.Options.ShortCurveTolerance)
+                        if (start.DistanceTo(end) < App.Context.RevitApplication.ShortCurveTolerance)
                         {
                             resultItem.ResultType = ResultOutcome.Error;
                             resultItem.Result = StringTable.GetText112();
@@ -218,7 +220,7 @@ namespace Operations
                     }
                     else if (lower != null && (upper != null))
                     {
-                        if (lower.DistanceTo(upper) < App.Context.Options.ShortCurveTolerance)
+                        if (lower.DistanceTo(upper) < App.Context.RevitApplication.ShortCurveTolerance)
                         {
                             resultItem.ResultType = ResultOutcome.Error;
                             resultItem.Result = StringTable.GetText112();
@@ -273,7 +275,7 @@ namespace Operations
                 tr.Commit();
             }
 
-            progressService.Close();
+            progressService.Release();
             MarkerService.ShowResults(resultCollection);
         }
 
@@ -291,7 +293,7 @@ namespace Operations
             var result = new ResultItem
             {
                 Name = name,
-                Id = elem.Id.Value(),
+                Id = elem.Id.IntegerValue,
                 Category = elem.Category?.Name
             };
             return result;
@@ -318,7 +320,7 @@ namespace Operations
 
         public static void PlaceFamilyInstances(List<XYZ> inputCoordinates, CoordinateBase coordinateBase, FamilySymbol symbol)
         {
-            Document doc = App.Context.Document;
+            Document doc = App.Context.ActiveDocument;
 
             string key = doc.ProjectReferenceKey();
             if (!App.DocWatchers.TryGetValue(key, out CoordinateParameterWriter settings))
@@ -331,8 +333,8 @@ namespace Operations
 
             var cnt = inputCoordinates.Count;
 
-            var progressService = AddinContext.CreateProgress();
-            progressService.ShowDialog(App.Context, StringTable.GetText039(), cnt, StringTable.GetText040(), null, null);
+            var progressService = Licensing.AddinLicense.Broker;
+            progressService.Open(App.Context, StringTable.GetText039(), cnt, StringTable.GetText040(), null, null);
 
             var resultCollection = new List<ResultItem>();
             using (Transaction tr = new Transaction(doc, StringTable.GetText115()))
@@ -344,9 +346,8 @@ namespace Operations
 
                 for (int i = 0; i < inputCoordinates.Count; i++)
                 {
-                    if (progressService.ShowProgress(string.Format(StringTable.GetText116(), i, cnt)) == ProgressChoice.Cancel)
+                    if (progressService.GetStatus(string.Format(StringTable.GetText116(), i, cnt)) == Codes.LayoutKind.Fifth)
                     {
-                        progressService.Close();
                         break;
                     }
 
@@ -384,7 +385,7 @@ namespace Operations
                         // Reports the coordinate as entered, before unit and base-point
                         // conversion.
                         resultItem.Result = localCoordinate.ToDisplayString();
-                        resultItem.Id = fi.Id.Value();
+                        resultItem.Id = fi.Id.IntegerValue;
                     }
                     catch
                     {
@@ -396,7 +397,7 @@ namespace Operations
                 tr.Commit();
             }
 
-            progressService.Close();
+            progressService.Release();
             MarkerService.ShowResults(resultCollection);
         }
 

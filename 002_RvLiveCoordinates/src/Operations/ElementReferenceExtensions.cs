@@ -9,6 +9,8 @@ using RvLiveCoordinates.DataModels;
 
 namespace Operations
 {
+    using App = RvLiveCoordinates.App;
+
     public static class ElementReferenceExtensions
     {
         public static XYZ GetReferencePoint(this Element element, ParameterBridgeItem item, out ElementId createdId)
@@ -486,7 +488,7 @@ namespace Operations
         }
         public static List<Element> GetElementsForItem(this ParameterBridgeItem item, bool useSelection, ICollection<ElementId> collector = null)
         {
-            var doc = App.Context.l;
+            var doc = App.Context.ActiveDocument;
 
             ElementFilter elementFilter = null;
             CatItem catItem = item.SelectedCat;
@@ -510,9 +512,9 @@ namespace Operations
                 }
                 else
                 {
-                    List<ElementId> list2 = App.Context.m.Selection.GetElementIds().ToList<ElementId>();
+                    List<ElementId> list2 = App.Context.ActiveUiDocument.Selection.GetElementIds().ToList<ElementId>();
                     list.AddRange(list2.Select(id => doc.GetElement(id)).Where((Element e) => e is object));
-                    item.SelectedIdInts = list2.Select((ElementId id) => CategoryIds.x6d58bcd61c285530(id)).ToList<int>();
+                    item.SelectedIdInts = list2.Select((ElementId id) => id.IntegerValue).ToList<int>();
                 }
             }
             else if (collector is object && !(catItem.IdInt == App.FirstCategoryId))

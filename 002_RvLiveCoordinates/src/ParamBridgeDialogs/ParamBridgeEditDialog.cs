@@ -59,12 +59,12 @@ namespace ParamBridgeDialogs
 
 		private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
 		{
-			CollectionHelpers.OpenFolder(StringTable.GetText067());
+			global::App.WpfUtilities.FolderLauncher.OpenLocation(StringTable.GetText067());
 		}
 
 		private void DocsLink_RequestNavigate(object sender, RequestNavigateEventArgs e)
 		{
-			CollectionHelpers.OpenFolder(StringTable.GetText068());
+			global::App.WpfUtilities.FolderLauncher.OpenLocation(StringTable.GetText068());
 		}
 	}
 }

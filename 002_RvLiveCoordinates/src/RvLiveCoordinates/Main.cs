@@ -16,15 +16,12 @@ using GardaTra.Components;
 using RvLiveCoordinates.Components;
 using RvLiveCoordinates.DataModels;
 using RvLiveCoordinates.ViewModels;
-using Core;
-using ElementIds;
+using DocumentKeys;
 using ParamBridgeDialogs;
 using CoordinateUpdaters;
-using States;
+using RvLiveCoordinates.CoordinateLinks;
 using Filters;
-using Infrastructure;
 using Operations;
-using AboutDialogs;
 
 #pragma warning disable CA1416
 
@@ -40,13 +37,13 @@ internal class App : IExternalApplication {
     /// document was touched last.
     /// </summary>
     public static DocData? ActiveDocData;
-    public static AddinContext? Context;
+    public static Licensing.AddinLicense? Context;
     public static ActionRequestHandler? ParamCacheState;
     public static WindowRequestHandler? FilterCacheState;
     public static bool IsLoadingDocument;
     public static bool IsBusy;
     public static string? SharedParametersFile;
-    public static ParamBridgesWindow? MainWindow = null;
+    public static ParamBridgesWindow? MainWindow;
     /// <summary>
     /// Entries are created lazily by GetDocData and removed in OnDocumentClosing, so a reopened
     /// document gets a fresh DocData.
@@ -89,21 +86,20 @@ internal class App : IExternalApplication {
             var groupName = StringTable.GetText000();
             var panelName = StringTable.GetText001();
             var tabName = StringTable.GetText002();
-            Context = new AddinContext(assemblyFileVersion, assemblyName, assemblyVersion, groupName, panelName, tabName) {
+            Context = new Licensing.AddinLicense(assemblyFileVersion, assemblyName, assemblyVersion, groupName, panelName, tabName) {
                 UiControlledApp = uiControlledApp,
                 ControlledApp = uiControlledApp.ControlledApplication
             };
-            // The startup state is loaded before Services.Initialize, so initialization can see
-            // it.
-            Context.StartupState = Context.Services.LoadStartupState();
+            // The owner handle is set before Setup, so the progress hosts it creates see it.
+            Context.OwnerHandle = Context.Activation.GetRevitMainWindowHandle();
 
-            Context.Services.Initialize();
+            Context.Activation.Setup();
 
             // Both request handlers are created once here and live for the whole session.
             ParamCacheState = new ActionRequestHandler();
             FilterCacheState = new WindowRequestHandler();
 
-            var panel = Context.Services.CreateRibbonPanel(uiControlledApp, StringTable.GetText003());
+            var panel = Context.Activation.GetRibbonPanel(uiControlledApp, StringTable.GetText003());
 
             //* Create Show ribbon button.
             var bPData = new PushButtonData(StringTable.GetText003(),
@@ -190,7 +186,6 @@ internal class App : IExternalApplication {
             Context!.UiControlledApp.ControlledApplication.DocumentOpened -= OnDocumentOpened;
             Context.UiControlledApp.ControlledApplication.DocumentChanged -= OnDocumentChanged;
             Context.UiControlledApp.ControlledApplication.DocumentClosing -= OnDocumentClosing;
-            Context.Services.Shutdown();
             return Result.Succeeded;
         } catch (Exception ex) {
             ExceptionExtensions.LogError(ex);
@@ -329,8 +324,8 @@ internal class App : IExternalApplication {
             // Add new cat id's to ParameterBridgeItem object.
             if (item.SelectedCat.IdInt == SecondCategoryId) {
                 // For example, a field 7 holding three ids joined by IntSeparator becomes a list
-                // of three ints; an empty field makes int.Parse throw.
-                item.SelectedIdInts = subs[7].Split(char.Parse(MarkerService.IntSeparator)).Select(int.Parse).ToList();
+                // of three ints; an empty field gives an empty list.
+                item.SelectedIdInts = subs[7].Split(new[] { char.Parse(MarkerService.IntSeparator) }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
             }
 
                 var subsLength = subs.Count();
@@ -460,7 +455,7 @@ internal class App : IExternalApplication {
         foreach (Category cat in doc.Settings.Categories) {
             if (ElementReferenceExtensions.IsSelectableCategory(cat)) {
                 catItems.Add(new CatItem {
-                    IdInt = CategoryIds.ToIdInt(cat.Id),
+                    IdInt = cat.Id.IntegerValue,
                     Name = cat.Name
                 });
             }
@@ -483,7 +478,7 @@ public class AboutWindow : IExternalCommand {
                                   ref string message,
                                   ElementSet elements) {
         try {
-            AboutView aw = new(App.Context!);
+            ProgressDialogs.AboutWindow aw = new(App.Context!);
             App.Context!.ShowWindow(aw, false);
             return Result.Succeeded;
         } catch (Exception ex) {
@@ -501,27 +496,27 @@ public class EntryCommand : IExternalCommand {
                                   ElementSet elements) {
         try {
             var uiApp = commandData.Application;
-            App.Context!.UiApp = uiApp;
-            App.Context.RevitApp = uiApp.Application;
+            App.Context!.UiApplication = uiApp;
+            App.Context.RevitApplication = uiApp.Application;
             App.Context.ActiveDocument = uiApp.ActiveUIDocument.Document;
             App.Context.ActiveUiDocument = new UIDocument(App.Context.ActiveDocument);
 
-            App.SharedParametersFile = App.Context.RevitApp.SharedParametersFilename;
+            App.SharedParametersFile = App.Context.RevitApplication.SharedParametersFilename;
 
             // Check if Revit version is compatible with add-in.
-            if (App.Context.RevitVersion != App.Context.RevitApp.VersionNumber.Trim()) {
+            if (App.Context.Release != App.Context.RevitApplication.VersionNumber.Trim()) {
                 TaskDialog.Show(StringTable.GetText027(), StringTable.GetText028());
                 return Result.Failed;
             }
 
             // The license is rechecked only when it is not already available, so a successful
             // check is not repeated.
-            if (App.Context.LicenseStatus is not LicCheckResult.Available and not LicCheckResult.CloudAvailable) {
+            if (App.Context.LicenseStatus is not LicCheckResult.ValidLicence and not LicCheckResult.ValidTrial) {
                 App.Context.CheckLicense();
             }
 
             // After a failed check the command still returns Succeeded; it just shows nothing.
-            if (App.Context.LicenseStatus is LicCheckResult.Available or LicCheckResult.CloudAvailable) {
+            if (App.Context.LicenseStatus is LicCheckResult.ValidLicence or LicCheckResult.ValidTrial) {
                 App.ShowMainWindow();
             }
 
@@ -542,21 +537,21 @@ public class MoveItemsCommand : IExternalCommand {
                                   ElementSet elements) {
         try {
             var uiApp = commandData.Application;
-            App.Context!.UiApp = uiApp;
-            App.Context.RevitApp = uiApp.Application;
+            App.Context!.UiApplication = uiApp;
+            App.Context.RevitApplication = uiApp.Application;
             App.Context.ActiveDocument = uiApp.ActiveUIDocument.Document;
             App.Context.ActiveUiDocument = new UIDocument(App.Context.ActiveDocument);
 
-            if (App.Context.RevitVersion != App.Context.RevitApp.VersionNumber.Trim()) {
+            if (App.Context.Release != App.Context.RevitApplication.VersionNumber.Trim()) {
                 TaskDialog.Show(StringTable.GetText027(), StringTable.GetText028());
                 return Result.Failed;
             }
 
-            if (App.Context.LicenseStatus is not LicCheckResult.Available and not LicCheckResult.CloudAvailable) {
+            if (App.Context.LicenseStatus is not LicCheckResult.ValidLicence and not LicCheckResult.ValidTrial) {
                 App.Context.CheckLicense();
             }
 
-            if (App.Context.LicenseStatus is LicCheckResult.Available or LicCheckResult.CloudAvailable) {
+            if (App.Context.LicenseStatus is LicCheckResult.ValidLicence or LicCheckResult.ValidTrial) {
                 OpenMoveItems();
             }
 

@@ -9,7 +9,7 @@ using DocumentKeys;
 using Operations;
 using ParamBridgeDialogs;
 using Resources;
-using States;
+using RvLiveCoordinates.CoordinateLinks;
 
 
 namespace RvLiveCoordinates {
@@ -28,28 +28,28 @@ namespace RvLiveCoordinates {
             try {
                 UIApplication uiApp = commandData.Application;
                 App.Context.UiApplication = uiApp;
-                App.Context.RevitApp = uiApp.Application;
+                App.Context.RevitApplication = uiApp.Application;
                 App.Context.ActiveDocument = uiApp.ActiveUIDocument.Document;
                 App.Context.ActiveUiDocument = new UIDocument(App.Context.ActiveDocument);
 
                 // Stops when the running application version differs from the one the add-in
                 // context expects.
-                if (App.Context.RevitVersion != App.Context.RevitApp.VersionNumber.Trim()) {
+                if (App.Context.Release != App.Context.RevitApplication.VersionNumber.Trim()) {
                     TaskDialog.Show(StringTable.GetText027(), StringTable.GetText028());
                     return Result.Failed;
                 }
 
-                // The license is rechecked only when no earlier check returned Success or
-                // ApplicationQuit, so an accepted result is not checked twice.
-                if (App.Context.LicenseResult != GardaTra.Components.LicCheckResult.Success
-                    && App.Context.LicenseResult != GardaTra.Components.LicCheckResult.ApplicationQuit) {
+                // The license is rechecked only when no earlier check returned ValidLicence or
+                // ValidTrial, so an accepted result is not checked twice.
+                if (App.Context.LicenseStatus != GardaTra.Components.LicCheckResult.ValidLicence
+                    && App.Context.LicenseStatus != GardaTra.Components.LicCheckResult.ValidTrial) {
                     App.Context.CheckLicense();
                 }
 
                 // The command returns Succeeded even when the license check fails and no window is
                 // shown.
-                if (App.Context.LicenseResult == GardaTra.Components.LicCheckResult.Success
-                    || App.Context.LicenseResult == GardaTra.Components.LicCheckResult.ApplicationQuit) {
+                if (App.Context.LicenseStatus == GardaTra.Components.LicCheckResult.ValidLicence
+                    || App.Context.LicenseStatus == GardaTra.Components.LicCheckResult.ValidTrial) {
                     RunProgram();
                 }
 
@@ -83,7 +83,7 @@ namespace RvLiveCoordinates {
                         .ParamBridgeCollection.FirstOrDefault();
 
                     if (paramBridgeItem != null) {
-                        entry.SelectedCoordinateBase = paramBridgeItem.SelectedBasePoint;
+                        entry.BasePoint = paramBridgeItem.SelectedBasePoint;
                     }
                 }
 

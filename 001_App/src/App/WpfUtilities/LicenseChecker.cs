@@ -43,27 +43,27 @@ namespace App.WpfUtilities
         public LicCheckResult CheckLicense(string productStamp)
         {
             //check if there is internet
-            if (!LicenseManager.IsConnectedToInternet())
+            if (!LicenseManager.IsInternetConnected())
             {
                 return LicCheckResult.NoInternet;
             }
 
             //check if the control ID is the No Control ID
-            var controlID = Service.GetSettingInstallControlID();
+            var controlID = Service.GetMasterRecordPath();
             if (controlID == DefaultDomain || controlID == null)
             {
                 //Not used before, get the hardware ID and generate a request.
-                var devID = Service.GetSettingInstallationID();
+                var devID = Service.GetDomain();
                 var machineName = string.Join(StringTable.Lookup002(), HardwareInfo.GetLocalMac());
                 var url = Uri.EscapeUriString(StringTable.Lookup277());
                 dynamic values = new JObject();
                 values.product = Settings.ProductName;
-                values.devID = Service.LetterEncrypt(devID);
-                values.machine = Service.LetterEncrypt(machineName);
+                values.devID = Service.EncodeBase64(devID);
+                values.machine = Service.EncodeBase64(machineName);
 
-                ApiResponse response = Service.PostRequest(url, values);
+                ApiResponse response = Service.RequestWithRetries(url, values);
 
-                var answer = response.answer;
+                var answer = response.ErrorMessage;
                 if (answer.Contains(LicenseManager.ErrorContent))
                 {
                     return LicCheckResult.ConnectionFailed;
@@ -96,16 +96,16 @@ namespace App.WpfUtilities
             parameters.website = AddinLicense.SettingsKey;
 
             //the first POST request
-            ApiResponse reply = Service.PostRequest(refreshAddress, parameters);
-            if (reply.answer == SuccessResponse)
+            ApiResponse reply = Service.RequestWithRetries(refreshAddress, parameters);
+            if (reply.ErrorMessage == SuccessResponse)
             {
-                Service.SaveControlSetting(controlID, StringTable.Lookup282());
+                Service.PostFailedRequest(controlID, StringTable.Lookup282());
                 Settings.ActivationCode = controlID;
-                Service.SetLicenceState(true);
+                Service.DebugChecker2(true);
                 return LicCheckResult.ValidLicence;
             }
 
-            var replyAnswer = reply.answer;
+            var replyAnswer = reply.ErrorMessage;
             if (replyAnswer.Length == 0)
             {
                 return LicCheckResult.NotFound;
@@ -147,7 +147,7 @@ namespace App.WpfUtilities
                 {
                     return LicCheckResult.NotFound;
                 }
-                if (domain != Service.GetSettingInstallationID())
+                if (domain != Service.GetDomain())
                 {
                     if (domain.ToLower() != StringTable.Lookup063())
                     {
@@ -169,10 +169,10 @@ namespace App.WpfUtilities
                 }
             }
 
-            var saved = Service.SaveLicenceData(false, controlID, licenceType, domain, usedSeats);
+            var saved = Service.RequestCompanyLicence(false, controlID, licenceType, domain, usedSeats);
             if (saved)
             {
-                Service.UpdateLicenceStamp(controlID);
+                Service.SetMasterRecordPath(controlID);
                 return LicCheckResult.ValidLicence;
             }
             else return LicCheckResult.Unknown;
@@ -215,6 +215,6 @@ namespace App.WpfUtilities
         /// <summary>
         /// A string representing the licence status valid
         /// </summary>
-        public static string SuccessResponse = StringTable.Lookup275();
+        public static string SuccessResponse = StringTable.Lookup045();
     }
 }

@@ -19,6 +19,7 @@ using Resources;
 
 namespace App.WpfUtilities
 {
+    using Registry = Microsoft.Win32.Registry;
     // Community utility functions
     public class LicenseManager
     {

@@ -4,8 +4,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using App.Security;
 using App.WpfUtilities;
-using ResultViewer;
-using Shared;
+using Licensing;
+using ProgressDialogs;
 
 namespace GardaTra.Controls {
     /// <summary>
@@ -15,7 +15,7 @@ namespace GardaTra.Controls {
         public RvBoostBanner() {
             this.InitializeComponent();
             // Both text blocks share the light font family loaded once here.
-            FontFamily RvLegacyUiLightStd = UiHelpers.GetLightFontFamily();
+            FontFamily RvLegacyUiLightStd = UiHelpers.GetFontFamily();
             TextBlock1.FontFamily = RvLegacyUiLightStd;
             TextBlock2.FontFamily = RvLegacyUiLightStd;
         }

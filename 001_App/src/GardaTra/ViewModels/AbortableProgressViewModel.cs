@@ -102,13 +102,13 @@ namespace App.Core
 
         public void Execute(object parameter)
         {
-            string btnContent = AddinLicense.ActiveProgress.AbortButton.Content.ToString();
+            string btnContent = AddinLicense.ActiveProgress.cancelToggle.Content.ToString();
             // Once the button already shows the finished-process text, a click does nothing and no
             // cancel is requested.
-            if (btnContent == AddinLicense.ActiveProgress.AbortFinishedProcess)
+            if (btnContent == AddinLicense.ActiveProgress.CancelText)
                 return;
 
-            AddinLicense.ActiveProgress.AbortButton.Content = StringTable.Lookup113();
+            AddinLicense.ActiveProgress.cancelToggle.Content = StringTable.Lookup113();
             // Only sets a flag; the running task must poll it to actually stop.
             AddinLicense.ActiveProgress.CancelRequested = true;
         }

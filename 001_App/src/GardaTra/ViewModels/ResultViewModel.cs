@@ -14,7 +14,7 @@ namespace GardaTra.ViewModels
     /// <summary>
     /// View model for the result window: headline text, status image and the list of result items.
     /// </summary>
-    public class ResultViewModel : x413990df07749ba2.ObservableViewModel
+    public class ResultViewModel : App.Core.ObservableBase
     {
         // fields for bindable properties
         private ObservableCollection<ResultItem> _logCollection;

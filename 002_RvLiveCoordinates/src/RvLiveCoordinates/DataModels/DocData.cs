@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Resources;
-using x693e9b746503e337;
 
 namespace RvLiveCoordinates.DataModels
 {
@@ -47,16 +46,15 @@ namespace RvLiveCoordinates.DataModels
         /// </summary>
         [Obfuscation(Exclude = true)]
         [XmlIgnore]
-        public AddinContext RvbUtils { get; set; } = App.Context;
+        public Licensing.AddinLicense RvbUtils { get; set; } = App.Context;
 
         #endregion
 
         #region Constructor
 
-        [Obfuscation(Exclude = true)]
         public DocData(ObservableCollection<CatItem> catData, List<ParameterBridgeItem> savedBridges = null, bool liveUpate = true, bool updateOnOpened = false)
         {
-            AppName = App.Context.G;
+            AppName = App.Context.ProductName;
             ParamsVM = new ParamsViewModel();
             OptionsVM = new OptionViewModel(liveUpate, updateOnOpened);
 
@@ -80,6 +78,7 @@ namespace RvLiveCoordinates.DataModels
                     newBridge.UseFilters = bridge.UseFilters;
                     newBridge.MarkerFamilyName = bridge.MarkerFamilyName;
                     newBridge.MarkerTypeName = bridge.MarkerTypeName;
+                    newBridge.SelectedIdInts = bridge.SelectedIdInts;
                     newBridge.SelectedBasePoint = newBridge.BasePoints.Where(x => x == bridge.SelectedBasePoint).FirstOrDefault();
                     newBridge.SelectedElemRef = newBridge.ElemRefTypes.Where(x => x == bridge.SelectedElemRef).FirstOrDefault();
                     newBridge.SelectedCat = newBridge.CatCollection.Where(x => x.IdInt == bridge.SelectedCat.IdInt).FirstOrDefault();

@@ -1,4 +1,5 @@
 using Autodesk.Revit.DB;
+using App.WpfUtilities;
 using Filters;
 using Resources;
 using RvLiveCoordinates.Components;
@@ -12,7 +13,7 @@ using System.Windows.Input;
 namespace RvLiveCoordinates.DataModels
 {
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class ParameterBridgeItem : NotifyPropertyBase
+    public class ParameterBridgeItem : global::App.Core.ObservableBase
     {
         #region Properties
 
@@ -23,7 +24,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _isSelected = value;
-                RaisePropertyChangedEvent(StringTable.GetText123());
+                OnPropertyChanged(StringTable.GetText123());
             }
         }
 
@@ -38,7 +39,7 @@ namespace RvLiveCoordinates.DataModels
             {
                 if (value == _catCollection) return;
                 _catCollection = value;
-                RaisePropertyChangedEvent(StringTable.GetText124());
+                OnPropertyChanged(StringTable.GetText124());
             }
         }
 
@@ -64,7 +65,7 @@ namespace RvLiveCoordinates.DataModels
                     if (!App.IsLoadingDocument) UpdateTargetParamsList(_selectedCat);
                 }
 
-                RaisePropertyChangedEvent(StringTable.GetText125());
+                OnPropertyChanged(StringTable.GetText125());
             }
         }
         private ObservableCollection<ParamItem> _xParams;
@@ -77,7 +78,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _xParams = value;
-                RaisePropertyChangedEvent(StringTable.GetText126());
+                OnPropertyChanged(StringTable.GetText126());
             }
         }
 
@@ -91,7 +92,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedXParam = value;
-                RaisePropertyChangedEvent(StringTable.GetText127());
+                OnPropertyChanged(StringTable.GetText127());
             }
         }
 
@@ -105,7 +106,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _yParams = value;
-                RaisePropertyChangedEvent(StringTable.GetText128());
+                OnPropertyChanged(StringTable.GetText128());
             }
         }
 
@@ -119,7 +120,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedYParam = value;
-                RaisePropertyChangedEvent(StringTable.GetText129());
+                OnPropertyChanged(StringTable.GetText129());
             }
         }
 
@@ -133,7 +134,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _zParams = value;
-                RaisePropertyChangedEvent(StringTable.GetText130());
+                OnPropertyChanged(StringTable.GetText130());
             }
         }
 
@@ -147,7 +148,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedzParam = value;
-                RaisePropertyChangedEvent(StringTable.GetText131());
+                OnPropertyChanged(StringTable.GetText131());
             }
         }
 
@@ -161,7 +162,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _basePoints = value;
-                RaisePropertyChangedEvent(StringTable.GetText096());
+                OnPropertyChanged(StringTable.GetText096());
             }
         }
 
@@ -175,7 +176,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedBasePoint = value;
-                RaisePropertyChangedEvent(StringTable.GetText132());
+                OnPropertyChanged(StringTable.GetText132());
             }
         }
 
@@ -189,7 +190,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _elemRefTypes = value;
-                RaisePropertyChangedEvent(StringTable.GetText133());
+                OnPropertyChanged(StringTable.GetText133());
             }
         }
 
@@ -203,7 +204,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedElemRef = value;
-                RaisePropertyChangedEvent(StringTable.GetText134());
+                OnPropertyChanged(StringTable.GetText134());
             }
         }
 
@@ -217,7 +218,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _enabled = value;
-                RaisePropertyChangedEvent(StringTable.GetText135());
+                OnPropertyChanged(StringTable.GetText135());
             }
         }
 
@@ -231,7 +232,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _nestedFamName = value;
-                RaisePropertyChangedEvent(StringTable.GetText136());
+                OnPropertyChanged(StringTable.GetText136());
             }
         }
 
@@ -245,7 +246,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _nestedTypeName = value;
-                RaisePropertyChangedEvent(StringTable.GetText137());
+                OnPropertyChanged(StringTable.GetText137());
             }
         }
 
@@ -261,7 +262,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _useFilters = value;
-                RaisePropertyChangedEvent(StringTable.GetText138());
+                OnPropertyChanged(StringTable.GetText138());
             }
         }
 
@@ -275,7 +276,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _filters = value;
-                RaisePropertyChangedEvent(StringTable.GetText139());
+                OnPropertyChanged(StringTable.GetText139());
             }
         }
 
@@ -289,7 +290,7 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 _selectedFilter = value;
-                RaisePropertyChangedEvent(StringTable.GetText140());
+                OnPropertyChanged(StringTable.GetText140());
             }
         }
 
@@ -323,7 +324,7 @@ namespace RvLiveCoordinates.DataModels
             {
                 // Each link gets its own cloned category items, so setting IsSelected on one link
                 // never changes another link sharing the same source list.
-                collection = new ObservableCollection<CatItem>(catData.ToList().CloneXml());
+                collection = new ObservableCollection<CatItem>(catData.ToList().DeepCopy());
             }
             CatCollection = collection;
 
@@ -363,9 +364,9 @@ namespace RvLiveCoordinates.DataModels
         public void UpdateFilters()
         {
             // get the filters of the document
-            List<FilterItem> updatedFilters = new FilteredElementCollector(App.Context.RvtDoc)
+            List<FilterItem> updatedFilters = new FilteredElementCollector(App.Context.ActiveDocument)
                 .OfClass(typeof(ParameterFilterElement))
-                .Select(x => new FilterItem { Name = x.Name, Id = x.Id.IntValue() })
+                .Select(x => new FilterItem { Name = x.Name, Id = x.Id.IntegerValue })
                 .OrderBy(x => x.Name)
                 .ToList();
 
@@ -421,7 +422,7 @@ namespace RvLiveCoordinates.DataModels
             ZParams.Clear();
 
             // get filter elements
-            Document doc = App.Context.RvtDoc;
+            Document doc = App.Context.ActiveDocument;
 
             int catIdInt = selectedCat.IdInt;
             List<Element> filterElems = new List<Element>();
@@ -431,13 +432,13 @@ namespace RvLiveCoordinates.DataModels
             if (selectedCat.IdInt == App.SecondCategoryId)
             {
                 // get all elements from selection
-                filterElems = App.Context.RvtUiDoc.Selection.GetElementIds()
+                filterElems = App.Context.ActiveUiDocument.Selection.GetElementIds()
                     .Select(x => doc.GetElement(x))
                     .ToList();
             }
             else
             {
-                FilteredElementCollector collector = new FilteredElementCollector(App.Context.RvtDoc)
+                FilteredElementCollector collector = new FilteredElementCollector(App.Context.ActiveDocument)
                     .WhereElementIsNotElementType();
 
                 // For a single category one element is taken as representative, on the assumption
@@ -458,7 +459,7 @@ namespace RvLiveCoordinates.DataModels
                     filterElems = collector
                         .ToElements()
                         .Where(x => x.Category != null)
-                        .GroupBy(x => x.Category.Id.IntValue())
+                        .GroupBy(x => x.Category.Id.IntegerValue)
                         .Select(x => x.FirstOrDefault())
                         .ToList();
                 }
@@ -515,9 +516,9 @@ namespace RvLiveCoordinates.DataModels
                     .ToList();
 
                 // populcate comboboxes
-                XParams = new ObservableCollection<ParamItem>(paramItemsUpdate.CloneXml());
-                YParams = new ObservableCollection<ParamItem>(paramItemsUpdate.CloneXml());
-                ZParams = new ObservableCollection<ParamItem>(paramItemsUpdate.CloneXml());
+                XParams = new ObservableCollection<ParamItem>(paramItemsUpdate.DeepCopy());
+                YParams = new ObservableCollection<ParamItem>(paramItemsUpdate.DeepCopy());
+                ZParams = new ObservableCollection<ParamItem>(paramItemsUpdate.DeepCopy());
 
                 SelectedXParam = XParams.Where(x => x.Name == currentXParamName).FirstOrDefault();
                 SelectedYParam = YParams.Where(x => x.Name == currentYParamName).FirstOrDefault();
@@ -537,9 +538,9 @@ namespace RvLiveCoordinates.DataModels
         {
             ParamItem placeholder = new ParamItem() { Name = text, IsSelected = true };
 
-            XParams = new ObservableCollection<ParamItem>() { placeholder.CloneXml() };
-            YParams = new ObservableCollection<ParamItem>() { placeholder.CloneXml() };
-            ZParams = new ObservableCollection<ParamItem>() { placeholder.CloneXml() };
+            XParams = new ObservableCollection<ParamItem>() { placeholder.DeepCopy() };
+            YParams = new ObservableCollection<ParamItem>() { placeholder.DeepCopy() };
+            ZParams = new ObservableCollection<ParamItem>() { placeholder.DeepCopy() };
 
             SelectedXParam = XParams.First();
             SelectedYParam = YParams.First();
@@ -576,11 +577,11 @@ namespace RvLiveCoordinates.DataModels
                 Enabled = bridge.Enabled,
                 UseFilters = bridge.UseFilters,
 
-                XParams = new ObservableCollection<ParamItem>(bridge.XParams.ToList().CloneXml()),
-                YParams = new ObservableCollection<ParamItem>(bridge.YParams.ToList().CloneXml()),
-                ZParams = new ObservableCollection<ParamItem>(bridge.ZParams.ToList().CloneXml()),
+                XParams = new ObservableCollection<ParamItem>(bridge.XParams.ToList().DeepCopy()),
+                YParams = new ObservableCollection<ParamItem>(bridge.YParams.ToList().DeepCopy()),
+                ZParams = new ObservableCollection<ParamItem>(bridge.ZParams.ToList().DeepCopy()),
 
-                CatCollection = new ObservableCollection<CatItem>(bridge.CatCollection.ToList().CloneXml()),
+                CatCollection = new ObservableCollection<CatItem>(bridge.CatCollection.ToList().DeepCopy()),
 
                 BasePoints = bridge.BasePoints,
                 ElemRefTypes = bridge.ElemRefTypes,
@@ -588,7 +589,7 @@ namespace RvLiveCoordinates.DataModels
                 MarkerTypeName = bridge.MarkerTypeName,
                 MarkerFamilyName = bridge.MarkerFamilyName,
 
-                Filters = new ObservableCollection<FilterItem>(bridge.Filters.ToList().CloneXml())
+                Filters = new ObservableCollection<FilterItem>(bridge.Filters.ToList().DeepCopy())
             };
 
             // get the name of the current selections

@@ -8,13 +8,14 @@ using Autodesk.Revit.DB;
 using CoordinateUpdaters;
 using Microsoft.Win32;
 using Resources;
+using RvLiveCoordinates.CoordinateLinks;
 using RvLiveCoordinates.Components;
 using RvLiveCoordinates.DataModels;
 
 namespace RvLiveCoordinates.ViewModels
 {
     [Obfuscation(Exclude = true)]
-    public class PlaceMarkersViewModel : ViewModelBase
+    public class PlaceMarkersViewModel : global::App.Core.ObservableBase
     {
         private ObservableCollection<InputCoordinatesItem> _xyzCoordinates;
         private ObservableCollection<CoordinateBase> _basePoints;
@@ -22,7 +23,7 @@ namespace RvLiveCoordinates.ViewModels
         private ObservableCollection<FamilyTypeItem> _familyTypes;
         private FamilyTypeItem _selectedFamilyType;
         private readonly DocumentState _settings;
-        private readonly MessageService _messageService;
+        private readonly global::App.Windowing.MessageBoxService _messageService;
 
         /// <summary>
         /// Observable collection of coordinates
@@ -114,17 +115,17 @@ namespace RvLiveCoordinates.ViewModels
         /// </summary>
         public ICommand PlaceMarkersCommand { get; set; }
 
-        public AddinContext RvbUtils { get; set; } = App.Context;
+        public Licensing.AddinLicense RvbUtils { get; set; } = App.Context;
 
-        public PlaceMarkersViewModel(MessageService messageService, DocumentState settings)
+        public PlaceMarkersViewModel(global::App.Windowing.MessageBoxService messageService, DocumentState settings)
         {
             _settings = settings;
 
-            Document doc = App.Context.Document;
+            Document doc = App.Context.ActiveDocument;
             _messageService = messageService;
 
             // get units name for display
-            FormatOptions fo = App.Context.Document.GetUnits().GetFormatOptions(UnitType.UT_Length);
+            FormatOptions fo = App.Context.ActiveDocument.GetUnits().GetFormatOptions(UnitType.UT_Length);
             ActiveUnit = LabelUtils.GetLabelFor(fo.DisplayUnits);
 
             AddRowCommand = new RelayCommand(AddRow);
@@ -134,7 +135,7 @@ namespace RvLiveCoordinates.ViewModels
             // add all CoordinateBases to the collection
             BasePoints = new ObservableCollection<CoordinateBase>(Enum.GetValues(typeof(CoordinateBase)).Cast<CoordinateBase>());
             // Restores the coordinate base from the previous session's stored settings.
-            SelectedCoordinateBase = _settings.CoordinateBasePoints;
+            SelectedCoordinateBase = _settings.BasePoint;
 
             // add all point based FamilyTypes to the collection
             FamilyTypes = new ObservableCollection<FamilyTypeItem>(PointBaseFamilyTypes(doc));
@@ -155,7 +156,7 @@ namespace RvLiveCoordinates.ViewModels
         {
             _settings.FamilyType = SelectedFamilyType;
             _settings.InputCoordinates = XYZCoordinates.ToList();
-            _settings.CoordinateBasePoints = SelectedCoordinateBase;
+            _settings.BasePoint = SelectedCoordinateBase;
         }
 
         /// <summary>
@@ -196,14 +197,14 @@ namespace RvLiveCoordinates.ViewModels
                 if (collection == null)
                 {
                     var exMessage = StringTable.GetText101();
-                    _messageService.Show(exMessage, StringTable.GetText102(),
+                    _messageService.ShowMessage(exMessage, StringTable.GetText102(),
                         System.Windows.MessageBoxButton.OK,
                         System.Windows.MessageBoxImage.Error);
                 }
                 else if (!collection.Any())
                 {
                     var emptyMessage = StringTable.GetText103();
-                    _messageService.Show(emptyMessage, StringTable.GetText102(),
+                    _messageService.ShowMessage(emptyMessage, StringTable.GetText102(),
                         System.Windows.MessageBoxButton.OK,
                         System.Windows.MessageBoxImage.Error);
                 }
@@ -230,7 +231,7 @@ namespace RvLiveCoordinates.ViewModels
             // The message is shown only when no row was selected, so deleting without a selection
             // informs the user instead of silently doing nothing.
             if (selected) return;
-            _messageService.Show(StringTable.GetText104(),
+            _messageService.ShowMessage(StringTable.GetText104(),
                 StringTable.GetText040(),
                 System.Windows.MessageBoxButton.OK,
                 System.Windows.MessageBoxImage.Information);
