@@ -1,17 +1,16 @@
 // Plain stand-in for the licence server. It grants nothing: no licence, trial or activation.
-// GET (the four internet probes)   -> 200 "OK".
-// POST from LicenseChecker (its own literal JSON keys: cID+stamp, or devID+machine)
-//                                  -> 200 with an empty body, which the checker reads as NotFound.
-// Every other POST (licence/trial requests, orders, latest version, error reports)
-//                                  -> 403 with a short body; the client sees a failed request.
-// The answers depend on nothing the client sends beyond those key names: no key, date or setting
-// turns them into a grant.
+// GET  (the four internet probes)                      -> 200 "OK".
+// POST (licence check and activation, trial, licence requests and orders, latest version,
+//       error reports: every call the add-in makes)    -> 403 "refused".
+// HttpWebRequest turns the 403 into an exception, so LicenseManager.RequestWithRetries tries three
+// times and hands back LicenseManager.ErrorContent: the checker reads that as NotFound (licence
+// check) or ConnectionFailed (first run), the requests report failure. The answer depends on
+// nothing the client sends: no key, date or setting turns it into a grant.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace LicenseServer
@@ -65,15 +64,12 @@ namespace LicenseServer
         private void Answer(HttpListenerContext context)
         {
             var request = context.Request;
-            string body;
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
+                reader.ReadToEnd(); // the request body is read and ignored
 
-            int status;
-            string text;
-            if (request.HttpMethod == "GET") { status = 200; text = "OK"; }
-            else if (IsCheckerCall(body)) { status = 200; text = ""; }
-            else { status = 403; text = "refused"; }
+            bool probe = request.HttpMethod == "GET";
+            int status = probe ? 200 : 403;
+            string text = probe ? "OK" : "refused";
 
             Log.Enqueue(request.HttpMethod + " " + request.Url.AbsolutePath + " " + status);
             var bytes = Encoding.UTF8.GetBytes(text);
@@ -83,23 +79,6 @@ namespace LicenseServer
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Close();
-        }
-
-        // LicenseChecker.CheckLicense posts {cID, stamp, website} (validation) or
-        // {product, devID, machine} (first run) under these literal names.
-        private static bool IsCheckerCall(string body)
-        {
-            try
-            {
-                using (var json = JsonDocument.Parse(body))
-                {
-                    var root = json.RootElement;
-                    if (root.ValueKind != JsonValueKind.Object) return false;
-                    return root.TryGetProperty("stamp", out _)
-                        || (root.TryGetProperty("devID", out _) && root.TryGetProperty("machine", out _));
-                }
-            }
-            catch (JsonException) { return false; }
         }
     }
 }

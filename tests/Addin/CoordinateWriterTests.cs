@@ -87,6 +87,20 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             Near(new XYZ(x, y, z), Write(e, AddinModel.Bridge(AddinModel.GenericModels, refType)));
         }
 
+        [Theory]
+        [InlineData(ElemRefType.SolidCentroid)]
+        [InlineData(ElemRefType.CachedSolidCentroid)]
+        public void WritesTheSolidCentroidOfARotatedFamilyInstance(ElemRefType refType)
+        {
+            // The type's box spans (1,0,0)-(3,2,2) in symbol space; the instance is turned 90 degrees at (10,0,0).
+            var symbol = m.Doc.AddFamilySymbol("Marker", "Type");
+            symbol.AddSolid(new XYZ(1, 0, 0), new XYZ(3, 2, 2));
+            var placement = Transform.CreateTranslation(new XYZ(10, 0, 0)).Multiply(Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2));
+            var e = m.Doc.AddFamilyInstance(symbol, placement);
+            foreach (var n in new[] { "X", "Y", "Z" }) e.AddParameter(n, ParameterType.Length, 0.0);
+            Near(new XYZ(9, 2, 1), Write(e, AddinModel.Bridge(AddinModel.GenericModels, refType)));
+        }
+
         [Fact]
         public void AMissingOrReadOnlyTargetParameterWritesNothing()
         {

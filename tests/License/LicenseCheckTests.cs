@@ -30,13 +30,14 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
         public LicenseCheckTests()
         {
             // %APPDATA% (XDG_CONFIG_HOME here) goes to a temporary folder for the licence files.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
-            license = new AddinLicense("2021", "LicTestAddin", new Version(1, 0, 0), "edition", "vendor", "contact");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(appData, "config")).FullName);
+            try { license = new AddinLicense("2021", "LicTestAddin", new Version(1, 0, 0), "edition", "vendor", "contact"); }
+            catch { Dispose(); throw; }
         }
 
         public void Dispose()
         {
-            if (File.Exists(license.ConfigPath)) File.Delete(license.ConfigPath);
+            if (license != null && File.Exists(license.ConfigPath)) File.Delete(license.ConfigPath);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldXdg);
             Directory.Delete(appData, true);
         }
@@ -59,8 +60,10 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
             server.Start();
             SaveControlId("CTRL-1");
 
+            // Refused (403): the client is left with the error body (ErrorContent), which must read as a
+            // refusal, never as the success answer.
             Assert.Equal(LicCheckResult.NotFound, license.Checker.CheckLicense(license.Release));
-            Assert.Contains("POST " + PathOf(StringTable.Lookup041()) + " 200", server.Log); // answered, not offline
+            Assert.Contains("POST " + PathOf(StringTable.Lookup041()) + " 403", server.Log);
             Assert.NotEqual("CTRL-1", license.ActivationCode);
         }
 
@@ -88,29 +91,22 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
             Assert.False(license.Activation.RequestNewLicence(license));
             Assert.Contains("POST " + PathOf(StringTable.Lookup217()) + " 403", server.Log);
             Assert.Contains("POST " + PathOf(StringTable.Lookup238()) + " 403", server.Log);
+
+            // Latest version: refused, so no newer version is offered even to version 0.1.
+            Assert.Null(license.Activation.GetLatestVersion(new Version(0, 1)));
+            Assert.Contains("POST " + PathOf(StringTable.Lookup250()) + " 403", server.Log);
         }
 
-        // ---- Rules of the checker, against a test responder that gives one fixed answer ----
-
-        [Fact]
-        public void Failed_licence_request_is_never_a_valid_licence()
-        {
-            using var responder = new Responder(HttpStatusCode.InternalServerError, "boom");
-            SaveControlId("CTRL-1");
-            LicCheckResult? result = null;
-            try { result = license.Checker.CheckLicense(license.Release); }
-            catch (Newtonsoft.Json.JsonReaderException) { } // the error body is not a licence answer
-            Assert.NotEqual(LicCheckResult.ValidLicence, result);
-            Assert.NotEqual(LicCheckResult.ValidTrial, result);
-        }
+        // ---- Rules of the checker, against a test responder that answers every POST with one text ----
 
         [Fact]
         public void Answer_markers_and_licence_answers_map_to_refusals()
         {
-            using var responder = new Responder(HttpStatusCode.OK, "");
+            using var responder = new Responder();
             LicCheckResult Check(string answer) { responder.Body = answer; return license.Checker.CheckLicense(license.Release); }
             SaveControlId("CTRL-1");
 
+            Assert.Equal(LicCheckResult.NotFound, Check(""));
             Assert.Equal(LicCheckResult.WrongVersion, Check("x" + StringTable.Lookup049()));
             Assert.Equal(LicCheckResult.Expired, Check(StringTable.Lookup050()));
             Assert.Equal(LicCheckResult.NotFound, Check(StringTable.Lookup047()));
@@ -141,17 +137,14 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
             Assert.Equal(string.Join(StringTable.Lookup002(), current), license.LastError);
         }
 
-        /// <summary>Answers GET with 200 and every POST with the given status and body.</summary>
+        /// <summary>Answers GET (the probes) with "OK" and every POST with Body, both with 200.</summary>
         private sealed class Responder : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
-            private readonly HttpStatusCode status;
-            public volatile string Body;
+            public volatile string Body = "";
 
-            public Responder(HttpStatusCode status, string body)
+            public Responder()
             {
-                this.status = status;
-                Body = body;
                 listener.Prefixes.Add("http://localhost:" + RefusingLicenseServer.DefaultPort + "/");
                 listener.Start();
                 Task.Run(async () =>
@@ -161,9 +154,7 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
                         HttpListenerContext c;
                         try { c = await listener.GetContextAsync(); } catch (Exception) { return; }
                         new StreamReader(c.Request.InputStream).ReadToEnd();
-                        bool get = c.Request.HttpMethod == "GET";
-                        c.Response.StatusCode = get ? 200 : (int)this.status;
-                        var bytes = Encoding.UTF8.GetBytes(get ? "OK" : Body);
+                        var bytes = Encoding.UTF8.GetBytes(c.Request.HttpMethod == "GET" ? "OK" : Body);
                         c.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         c.Response.Close();
                     }

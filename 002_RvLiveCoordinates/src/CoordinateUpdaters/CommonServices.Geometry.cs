@@ -105,9 +105,9 @@ namespace CoordinateUpdaters
                     if (outline == null) return null;
                     return (outline.MinimumPoint + outline.MaximumPoint) / 2;
                 }
-                // Without world transform the outline is in symbol space, so the family transform
+                // The box transforms bring the outline into symbol space, so the family transform
                 // is applied to the centre afterwards.
-                var minMax = ComputeSolid(elem, false);
+                var minMax = ComputeSolid(elem, true);
                 if (minMax == null) return null;
                 var pt = (minMax.MinimumPoint + minMax.MaximumPoint) / 2;
                 var totalTF = elemAsFamilyInstance.GetTotalTransform();
@@ -133,7 +133,7 @@ namespace CoordinateUpdaters
                     // type, so all instances of a type reuse the first instance's geometry.
                     if (!SolidCentroidCache.TryGetValue(typeId, out centroidTransform))
                     {
-                        var minMax = ComputeSolid(elem, false);
+                        var minMax = ComputeSolid(elem, true);
                         if (minMax == null) return null;
                         var centroid = (minMax.MinimumPoint + minMax.MaximumPoint) / 2;
                         var vtInv = totalTF.Inverse.OfPoint(TF_temp);

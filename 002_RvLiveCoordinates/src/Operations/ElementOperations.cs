@@ -353,14 +353,22 @@ namespace Operations
 
                     XYZ localCoordinate = inputCoordinates[i];
                     XYZ insertionPoint = localCoordinate;
-                    // In imperial projects each typed value passes through ToFeetInch before being
-                    // converted into model space.
+                    // In imperial projects each typed value passes through ToFeetInch, in metric ones
+                    // it is converted from the display unit, before being converted into model space.
                     if (doc.DisplayUnitSystem == DisplayUnit.IMPERIAL)
                     {
                         insertionPoint = new XYZ(
                             insertionPoint.X.ToFeetInch(),
                             insertionPoint.Y.ToFeetInch(),
                             insertionPoint.Z.ToFeetInch());
+                    }
+                    else
+                    {
+                        DisplayUnitType displayUnits = doc.GetUnits().GetFormatOptions(UnitType.UT_Length).DisplayUnits;
+                        insertionPoint = new XYZ(
+                            UnitUtils.ConvertToInternalUnits(insertionPoint.X, displayUnits),
+                            UnitUtils.ConvertToInternalUnits(insertionPoint.Y, displayUnits),
+                            UnitUtils.ConvertToInternalUnits(insertionPoint.Z, displayUnits));
                     }
 
                     insertionPoint = settings.ConvertToCoordinateSpace(insertionPoint, coordinateBase);

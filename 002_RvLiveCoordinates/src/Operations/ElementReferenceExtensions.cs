@@ -92,9 +92,9 @@ namespace Operations
                     if (outline == null) return null;
                     return (outline.MinimumPoint + outline.MaximumPoint) / 2.0;
                 }
-                // Family-instance solids come from symbol geometry in the family's local frame, so
-                // the midpoint is moved into the model with the total transform.
-                var outline2 = element.GetSolidsOutline();
+                // Family-instance solids come from symbol geometry; their box transforms bring the
+                // outline into the family's local frame, and the total transform into the model.
+                var outline2 = element.GetSolidsOutline(true);
                 if (outline2 == null) return null;
                 var midPoint = (outline2.MinimumPoint + outline2.MaximumPoint) / 2.0;
                 var t = (element as FamilyInstance).GetTotalTransform();
@@ -117,7 +117,7 @@ namespace Operations
                 // the same geometry relative to their insertion point.
                 if (!(CentroidTranslationCache.TryGetValue(typeId, out var translation)))
                 {
-                    var outline = element.GetSolidsOutline();
+                    var outline = element.GetSolidsOutline(true);
                     if (outline == null) return null;
                     var midPoint = (outline.MinimumPoint + outline.MaximumPoint) / 2.0;
                     var t1 = (element as FamilyInstance).GetTotalTransform();
