@@ -12,6 +12,7 @@ namespace Filters
 	using System.Windows;
 	using System.Windows.Controls;
 	using Microsoft.Win32;
+	using global::App.Core;
 	using RvLiveCoordinates;
 	using RvLiveCoordinates.DataModels;
 	using RvLiveCoordinates.ViewModels;
@@ -177,8 +178,8 @@ namespace Filters
 				item.SelectedXParam = item.XParams.Where(x => x.IsSelected).FirstOrDefault();
 				item.SelectedYParam = item.YParams.Where(x => x.IsSelected).FirstOrDefault();
 				item.SelectedZParam = item.ZParams.Where(x => x.IsSelected).FirstOrDefault();
-				item.DeleteCommand = new RelayCommand(item.Delete, o => true); // This command button is always enabled.
-				item.DuplicateCommand = new RelayCommand(item.Duplicate, o => true); // This command button is always enabled.
+				item.DeleteCommand = new DelegateCommand(item.Delete, o => true); // This command button is always enabled.
+				item.DuplicateCommand = new DelegateCommand(item.Duplicate, o => true); // This command button is always enabled.
 				// Filters are rebuilt only when the loaded item has none, so a stored list is
 				// kept.
 				if(!item.Filters.Any())

@@ -4,6 +4,7 @@ namespace ParamBridgeDialogs
 	using System;
 	using System.Windows;
 	using System.Windows.Controls;
+	using global::App.Core;
 	using global::App.Windowing;
 	using RvLiveCoordinates;
 	using RvLiveCoordinates.CoordinateLinks;
@@ -18,7 +19,7 @@ namespace ParamBridgeDialogs
 		{
 			InitializeComponent();
 			m_viewModel = new PlaceMarkersViewModel(new MessageBoxService(), settings);
-			m_viewModel.PlaceMarkersCommand = new RelayCommand(Place);
+			m_viewModel.PlaceMarkersCommand = new DelegateCommand(Place);
 			this.DataContext = m_viewModel;
 		}
 

@@ -5,15 +5,21 @@ using System.Windows.Input;
 namespace App.Core
 {
     /// <summary>
-    /// Command that always runs the given action.
+    /// Command that runs the given action; without a predicate it can always run.
     /// </summary>
     public class DelegateCommand : ICommand
     {
-        private readonly Action execute;
+        private readonly Action<object> execute;
+        private readonly Predicate<object> canExecute;
 
-        public DelegateCommand(Action execute)
+        public DelegateCommand(Action execute) : this(o => execute(), null)
+        {
+        }
+
+        public DelegateCommand(Action<object> execute, Predicate<object> canExecute)
         {
             this.execute = execute;
+            this.canExecute = canExecute;
         }
 
         public event EventHandler CanExecuteChanged
@@ -22,9 +28,9 @@ namespace App.Core
             remove => CommandManager.RequerySuggested -= value;
         }
 
-        public bool CanExecute(object parameter) => true;
+        public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
 
-        public void Execute(object parameter) => execute();
+        public void Execute(object parameter) => execute(parameter);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using Autodesk.Revit.DB;
+using App.Core;
 using App.WpfUtilities;
 using Filters;
 using Resources;
@@ -329,8 +330,8 @@ namespace RvLiveCoordinates.DataModels
             CatCollection = collection;
 
             // setup the button commands
-            DeleteCommand = new RelayCommand(Delete, o => true);
-            DuplicateCommand = new RelayCommand(Duplicate, o => true);
+            DeleteCommand = new DelegateCommand(Delete, o => true);
+            DuplicateCommand = new DelegateCommand(Duplicate, o => true);
 
             // setup base points
             BasePoints = new ObservableCollection<CoordinateBase>(Enum.GetValues(typeof(CoordinateBase)).Cast<CoordinateBase>());

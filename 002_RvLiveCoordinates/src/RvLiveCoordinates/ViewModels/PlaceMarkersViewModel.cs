@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
+using App.Core;
 using Autodesk.Revit.DB;
 using CoordinateUpdaters;
 using Microsoft.Win32;
@@ -128,9 +129,9 @@ namespace RvLiveCoordinates.ViewModels
             FormatOptions fo = App.Context.ActiveDocument.GetUnits().GetFormatOptions(UnitType.UT_Length);
             ActiveUnit = LabelUtils.GetLabelFor(fo.DisplayUnits);
 
-            AddRowCommand = new RelayCommand(AddRow);
-            ImportCSVCommand = new RelayCommand(ImportCSV);
-            DeleteRowsCommand = new RelayCommand(DeleteRows);
+            AddRowCommand = new DelegateCommand(AddRow);
+            ImportCSVCommand = new DelegateCommand(ImportCSV);
+            DeleteRowsCommand = new DelegateCommand(DeleteRows);
 
             // add all CoordinateBases to the collection
             BasePoints = new ObservableCollection<CoordinateBase>(Enum.GetValues(typeof(CoordinateBase)).Cast<CoordinateBase>());
