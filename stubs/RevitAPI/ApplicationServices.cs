@@ -38,8 +38,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         internal event EventHandler<IdlingEventArgs> Idling;
 
-        /// <summary>Stand-in helper: documents of this session, and the one the UI shows.</summary>
-        public IList<Document> Documents => documents.ToList();
+        /// <summary>Stand-in helper: the document the UI shows.</summary>
         public Document ActiveDocument { get; set; }
 
         internal void AddDocument(Document document)

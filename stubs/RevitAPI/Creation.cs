@@ -32,7 +32,6 @@ namespace Autodesk.Revit.Creation
         {
             CheckSymbol(symbol);
             var fi = new FamilyInstance(document, symbol, FamilyInstance.LineTransform(curve, XYZ.BasisZ, false), new LocationCurve(curve));
-            fi.LevelId = level?.Id ?? ElementId.InvalidElementId;
             return document.AddNew(fi);
         }
 
@@ -57,7 +56,7 @@ namespace Autodesk.Revit.Creation
         public DetailCurveArray NewDetailCurveArray(View view, CurveArray geometryCurveArray)
         {
             var result = new DetailCurveArray();
-            foreach (var c in geometryCurveArray.Cast<Curve>()) result.items.Add(NewDetailCurve(view, c));
+            foreach (var c in geometryCurveArray.Cast<Curve>()) NewDetailCurve(view, c);
             return result;
         }
     }

@@ -23,7 +23,6 @@ namespace Autodesk.Revit.DB
         /// <summary>True while DocumentChanged handlers run: the document cannot be modified then.</summary>
         internal bool InChangedEvent;
         internal List<ElementId> SelectedIds = new List<ElementId>();
-        internal List<ElementId> ShownIds = new List<ElementId>();
 
         /// <summary>
         /// Stand-in helper: a new project (or family) document with a project base point, a survey
@@ -41,9 +40,9 @@ namespace Autodesk.Revit.DB
             ActiveProjectLocation = AddNew(new ProjectLocation(this));
             AddNew(new BasePoint(this, false));
             AddNew(new BasePoint(this, true));
-            var level = AddNew(new Level(this) { Name = "Level 1" });
+            AddNew(new Level(this) { Name = "Level 1" });
             var plane = AddNew(new SketchPlane(this, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero)) { Name = "Level 1" });
-            ActiveView = AddNew(new View(this) { Name = "Level 1", SketchPlane = plane, LevelId = level.Id });
+            ActiveView = AddNew(new View(this) { Name = "Level 1", SketchPlane = plane });
             AddNew(new FillPatternElement(this, new FillPattern(true)) { Name = "<Solid fill>" });
             var hatch = AddNew(new FillPatternElement(this, new FillPattern(false)) { Name = "Diagonal crosshatch" });
             AddNew(new FilledRegionType(this) { Name = "Diagonal Crosshatch", ForegroundPatternId = hatch.Id });
@@ -59,18 +58,10 @@ namespace Autodesk.Revit.DB
         public BindingMap ParameterBindings { get; }
         public ProjectLocation ActiveProjectLocation { get; }
         public View ActiveView { get; }
-        public bool IsModifiable => OpenTransaction != null;
         public bool IsReadOnly => InChangedEvent;
         public DisplayUnit DisplayUnitSystem => units.IsImperialLength ? DisplayUnit.IMPERIAL : DisplayUnit.METRIC;
 
         public Units GetUnits() => units.Copy();
-
-        public void SetUnits(Units newUnits)
-        {
-            var old = units;
-            RecordChange(() => units = old);
-            units = newUnits.Copy();
-        }
 
         public Element GetElement(ElementId id)
         {
@@ -79,8 +70,6 @@ namespace Autodesk.Revit.DB
         }
 
         public void Regenerate() { }
-
-        public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
 
         /// <summary>Deletes the elements and their nested instances; returns every deleted id.</summary>
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
@@ -210,19 +199,6 @@ namespace Autodesk.Revit.DB
             return fi;
         }
 
-        /// <summary>
-        /// Stand-in helper: a line-based instance; without a transform it is placed at the line's
-        /// start with X along the line (mirrored: Y reversed).
-        /// </summary>
-        public FamilyInstance AddFamilyInstance(FamilySymbol symbol, Line line, Transform totalTransform = null,
-            FamilyInstance superComponent = null, bool mirrored = false)
-        {
-            var t = totalTransform ?? FamilyInstance.LineTransform(line, XYZ.BasisZ, mirrored);
-            var fi = AddNew(new FamilyInstance(this, symbol, t, new LocationCurve(line)));
-            superComponent?.AddSubComponent(fi);
-            return fi;
-        }
-
         /// <summary>Stand-in helper: a view filter whose GetElementFilter returns the given filter.</summary>
         public ParameterFilterElement AddParameterFilter(string name, ElementFilter filter) =>
             AddNew(new ParameterFilterElement(this, filter) { Name = name });
@@ -251,7 +227,7 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Modifications need a started transaction. Commit raises Application.DocumentChanged (name,
-    /// added / modified / deleted ids) when something changed; Dispose without Commit rolls back.
+    /// added / modified ids) when something changed; Dispose without Commit rolls back.
     /// Not an Attribute: [Transaction(...)] resolves to Attributes.TransactionAttribute.
     /// </summary>
     public class Transaction : IDisposable
@@ -262,15 +238,11 @@ namespace Autodesk.Revit.DB
         private readonly List<ElementId> added = new List<ElementId>(), modified = new List<ElementId>(), deleted = new List<ElementId>();
         private TransactionStatus status = TransactionStatus.Uninitialized;
 
-        public Transaction(Document document) : this(document, null) { }
         public Transaction(Document document, string name)
         {
             this.document = document ?? throw new Exceptions.ArgumentNullException(nameof(document));
             this.name = name;
         }
-
-        public string GetName() => name;
-        public TransactionStatus GetStatus() => status;
 
         public TransactionStatus Start()
         {
@@ -299,9 +271,8 @@ namespace Autodesk.Revit.DB
             {
                 var newIds = added.Where(i => !deleted.Contains(i)).ToList();
                 var changed = modified.Where(i => !added.Contains(i) && !deleted.Contains(i)).ToList();
-                var removed = deleted.Where(i => !added.Contains(i)).ToList();
                 document.InChangedEvent = true;
-                try { document.Application?.RaiseDocumentChanged(new DocumentChangedEventArgs(document, new List<string> { name }, newIds, changed, removed)); }
+                try { document.Application?.RaiseDocumentChanged(new DocumentChangedEventArgs(document, new List<string> { name }, newIds, changed)); }
                 finally { document.InChangedEvent = false; }
             }
             return status;

@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB
     {
         public ElementId(int id) { IntegerValue = id; }
         public ElementId(BuiltInCategory category) { IntegerValue = (int)category; }
-        public ElementId(BuiltInParameter parameter) { IntegerValue = (int)parameter; }
         public int IntegerValue { get; }
         public static ElementId InvalidElementId => new ElementId(-1);
         public bool Equals(ElementId other) => !(other is null) && other.IntegerValue == IntegerValue;
@@ -41,7 +40,6 @@ namespace Autodesk.Revit.DB
         public virtual string Name { get => name ?? ""; set => name = value; }
         public bool IsValidObject => Document.Contains(this);
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
-        public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
         public virtual Category Category => categoryId.HasValue ? Document.Settings.Categories.get_Item(categoryId.Value) : null;
 
         public Location Location
@@ -224,7 +222,7 @@ namespace Autodesk.Revit.DB
         {
             if (Symbol.solids.Count == 0 && solids.Count == 0) return null;
             var objects = new List<GeometryObject>(solids);
-            if (Symbol.solids.Count > 0) objects.Add(new GeometryInstance(Symbol.solids, GetTotalTransform()));
+            if (Symbol.solids.Count > 0) objects.Add(new GeometryInstance(Symbol.solids));
             return new GeometryElement(objects);
         }
 
@@ -295,16 +293,6 @@ namespace Autodesk.Revit.DB
         {
             var s = SharedTransform.OfPoint(point);
             return new ProjectPosition(s.X, s.Y, s.Z, angle);
-        }
-
-        /// <summary>Sets the location so that the internal point maps to the given position.</summary>
-        public void SetProjectPosition(XYZ point, ProjectPosition position)
-        {
-            var oldOffset = offset; var oldAngle = angle;
-            Document.RecordModified(this, () => { offset = oldOffset; angle = oldAngle; });
-            angle = position.Angle;
-            offset = new XYZ(position.EastWest, position.NorthSouth, position.Elevation)
-                     - Transform.CreateRotation(XYZ.BasisZ, angle).OfPoint(point);
         }
     }
 
@@ -379,12 +367,7 @@ namespace Autodesk.Revit.DB
         internal DetailCurve(Document document) : base(document) { categoryId = BuiltInCategory.OST_Lines; }
     }
 
-    public class DetailCurveArray : IEnumerable
-    {
-        internal readonly List<DetailCurve> items = new List<DetailCurve>();
-        public int Size => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class DetailCurveArray { }
 
     public class ParameterFilterElement : Element
     {
@@ -433,7 +416,6 @@ namespace Autodesk.Revit.DB
     public static class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path?.UserVisiblePath;
-        public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
     }
 
     public class FillPattern
@@ -458,30 +440,23 @@ namespace Autodesk.Revit.DB
     public class FilledRegion : Element
     {
         private readonly ElementId typeId;
-        private readonly List<CurveLoop> boundaries;
-        private FilledRegion(Document document, ElementId typeId, IList<CurveLoop> boundaries) : base(document)
+        private FilledRegion(Document document, ElementId typeId) : base(document)
         {
-            this.typeId = typeId; this.boundaries = boundaries.ToList(); categoryId = BuiltInCategory.OST_DetailComponents;
+            this.typeId = typeId; categoryId = BuiltInCategory.OST_DetailComponents;
         }
         public override ElementId GetTypeId() => typeId;
-        public IList<CurveLoop> GetBoundaries() => boundaries.ToList();
 
         public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries)
         {
             if (!(document.GetElement(typeId) is FilledRegionType)) throw new Exceptions.ArgumentException("typeId is not a filled region type.");
             if (!(document.GetElement(viewId) is View)) throw new Exceptions.ArgumentException("viewId is not a view.");
-            var region = new FilledRegion(document, typeId, boundaries) { OwnerViewId = viewId };
+            var region = new FilledRegion(document, typeId) { OwnerViewId = viewId };
             document.AddNew(region);
             return region;
         }
     }
 
-    public class ElementSet : IEnumerable
-    {
-        private readonly List<Element> items = new List<Element>();
-        public bool Insert(Element element) { if (items.Contains(element)) return false; items.Add(element); return true; }
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class ElementSet { }
 
     public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
 
@@ -623,7 +598,6 @@ namespace Autodesk.Revit.DB
     public interface IFamilyLoadOptions
     {
         bool OnFamilyFound(bool familyInUse, out bool overwriteParameterValues);
-        bool OnSharedFamilyFound(Family sharedFamily, bool familyInUse, out FamilySource source, out bool overwriteParameterValues);
     }
 
     public static class ElementTransformUtils
@@ -638,20 +612,11 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class AddInId
-    {
-        private readonly Guid guid;
-        public AddInId(Guid val) { guid = val; }
-        public Guid GetGUID() => guid;
-    }
+    public class AddInId { }
 
     public class UpdaterId
     {
-        private readonly AddInId addInId;
-        private readonly Guid guid;
-        public UpdaterId(AddInId addInId, Guid updaterGuid) { this.addInId = addInId; guid = updaterGuid; }
-        public AddInId GetAddInId() => addInId;
-        public Guid GetGUID() => guid;
+        public UpdaterId(AddInId addInId, Guid updaterGuid) { }
     }
 
     public enum ChangePriority
@@ -664,26 +629,18 @@ namespace Autodesk.Revit.DB
     public class UpdaterData
     {
         private readonly Document document;
-        private readonly ICollection<ElementId> added, modified, deleted;
+        private readonly ICollection<ElementId> added, modified;
         /// <summary>Stand-in helper: the data an updater receives.</summary>
-        public UpdaterData(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted = null)
+        public UpdaterData(Document document, ICollection<ElementId> added, ICollection<ElementId> modified)
         {
-            this.document = document; this.added = added; this.modified = modified; this.deleted = deleted ?? new List<ElementId>();
+            this.document = document; this.added = added; this.modified = modified;
         }
         public Document GetDocument() => document;
         public ICollection<ElementId> GetAddedElementIds() => added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
     }
 
-    public interface IUpdater
-    {
-        void Execute(UpdaterData data);
-        string GetAdditionalInformation();
-        ChangePriority GetChangePriority();
-        UpdaterId GetUpdaterId();
-        string GetUpdaterName();
-    }
+    public interface IUpdater { }
 }
 
 namespace Autodesk.Revit.DB.Structure

@@ -16,21 +16,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private static readonly List<Schema> registry = new List<Schema>();
         private readonly List<Field> fields = new List<Field>();
 
-        internal Schema(Guid guid, string name, string vendorId, AccessLevel read, AccessLevel write, IEnumerable<FieldBuilder> builders)
+        internal Schema(Guid guid, IEnumerable<FieldBuilder> builders)
         {
-            GUID = guid; SchemaName = name; VendorId = vendorId; ReadAccessLevel = read; WriteAccessLevel = write;
+            GUID = guid;
             foreach (var b in builders) fields.Add(new Field(this, b));
         }
 
         public Guid GUID { get; }
-        public string SchemaName { get; }
-        public string VendorId { get; }
-        public AccessLevel ReadAccessLevel { get; }
-        public AccessLevel WriteAccessLevel { get; }
 
         /// <summary>Every schema in memory in this session.</summary>
         public static IList<Schema> ListSchemas() { lock (registry) return registry.ToList(); }
-        public static Schema Lookup(Guid guid) { lock (registry) return registry.FirstOrDefault(s => s.GUID == guid); }
 
         public Field GetField(string name) => fields.FirstOrDefault(f => f.FieldName == name);
 
@@ -77,7 +72,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (string.IsNullOrEmpty(name)) throw new Exceptions.InvalidOperationException("The schema has no name.");
             if ((read == AccessLevel.Vendor || write == AccessLevel.Vendor) && string.IsNullOrEmpty(vendorId))
                 throw new Exceptions.InvalidOperationException("Vendor access needs a vendor id.");
-            return Schema.Register(new Schema(guid, name, vendorId, read, write, fields));
+            return Schema.Register(new Schema(guid, fields));
         }
     }
 
@@ -87,21 +82,19 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal string Name { get; }
         internal Type ValueType { get; }
         internal ContainerType Container { get; }
-        internal string Documentation { get; private set; } = "";
-        public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation ?? ""; return this; }
+        public FieldBuilder SetDocumentation(string documentation) { return this; }
     }
 
     public class Field
     {
         internal Field(Schema schema, FieldBuilder b)
         {
-            Schema = schema; FieldName = b.Name; ValueType = b.ValueType; ContainerType = b.Container; Documentation = b.Documentation;
+            Schema = schema; FieldName = b.Name; ValueType = b.ValueType; ContainerType = b.Container;
         }
         public Schema Schema { get; }
         public string FieldName { get; }
         public Type ValueType { get; }
         public ContainerType ContainerType { get; }
-        public string Documentation { get; }
 
         /// <summary>The T that Get/Set take: the value type, or IList of it for an array field.</summary>
         internal Type AccessType => ContainerType == ContainerType.Array ? typeof(IList<>).MakeGenericType(ValueType) : ValueType;
@@ -141,8 +134,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 return field.ContainerType == ContainerType.Array ? (FieldType)CopyList(null, field.ValueType) : default;
             return field.ContainerType == ContainerType.Array ? (FieldType)CopyList(v) : (FieldType)v;
         }
-
-        public FieldType Get<FieldType>(string fieldName) => Get<FieldType>(Schema?.GetField(fieldName));
 
         private static object CopyList(object source, Type itemType = null)
         {

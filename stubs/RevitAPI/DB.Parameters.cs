@@ -73,7 +73,6 @@ namespace Autodesk.Revit.DB
         public abstract string Name { get; }
         public abstract ParameterType ParameterType { get; }
         public UnitType UnitType => ParameterTypes.Unit(ParameterType);
-        public BuiltInParameterGroup ParameterGroup { get; internal set; } = BuiltInParameterGroup.INVALID;
     }
 
     public class InternalDefinition : Definition
@@ -91,14 +90,13 @@ namespace Autodesk.Revit.DB
     {
         private readonly string name;
         private readonly ParameterType type;
-        internal ExternalDefinition(Guid guid, string name, ParameterType type, DefinitionGroup owner)
+        internal ExternalDefinition(Guid guid, string name, ParameterType type)
         {
-            GUID = guid; this.name = name; this.type = type; OwnerGroup = owner;
+            GUID = guid; this.name = name; this.type = type;
         }
         public Guid GUID { get; }
         public override string Name => name;
         public override ParameterType ParameterType => type;
-        public DefinitionGroup OwnerGroup { get; }
     }
 
     public class Parameter
@@ -169,7 +167,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> items) { this.items = items.ToList(); }
-        public int Size => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -177,14 +174,13 @@ namespace Autodesk.Revit.DB
 
     public class DefinitionFile
     {
-        internal DefinitionFile(string filename) { Filename = filename; Groups = new DefinitionGroups(); }
-        public string Filename { get; }
+        internal DefinitionFile() { Groups = new DefinitionGroups(); }
         public DefinitionGroups Groups { get; }
 
         /// <summary>Parses the *META / *GROUP / *PARAM sections; each header row names its columns.</summary>
         internal static DefinitionFile Parse(string path)
         {
-            var file = new DefinitionFile(path);
+            var file = new DefinitionFile();
             var headers = new Dictionary<string, string[]>();
             var groupsById = new Dictionary<string, DefinitionGroup>();
             foreach (var raw in File.ReadAllLines(path))
@@ -200,14 +196,14 @@ namespace Autodesk.Revit.DB
                 }
                 if (cells[0] == "GROUP")
                 {
-                    var g = new DefinitionGroup(file, Cell("NAME"));
+                    var g = new DefinitionGroup(Cell("NAME"));
                     groupsById[Cell("ID")] = g;
                     file.Groups.items.Add(g);
                 }
                 else if (cells[0] == "PARAM")
                 {
                     if (!groupsById.TryGetValue(Cell("GROUP"), out var g)) throw new Exceptions.InvalidOperationException("The shared parameter file names an unknown group.");
-                    var def = new ExternalDefinition(Guid.Parse(Cell("GUID")), Cell("NAME"), ParameterTypes.FromDataType(Cell("DATATYPE")), g);
+                    var def = new ExternalDefinition(Guid.Parse(Cell("GUID")), Cell("NAME"), ParameterTypes.FromDataType(Cell("DATATYPE")));
                     g.Definitions.items.Add(def);
                 }
             }
@@ -218,22 +214,19 @@ namespace Autodesk.Revit.DB
     public class DefinitionGroups : IEnumerable
     {
         internal readonly List<DefinitionGroup> items = new List<DefinitionGroup>();
-        public DefinitionGroup get_Item(string name) => items.FirstOrDefault(g => g.Name == name);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public class DefinitionGroup
     {
-        internal DefinitionGroup(DefinitionFile file, string name) { OwnerFile = file; Name = name; }
+        internal DefinitionGroup(string name) { Name = name; }
         public string Name { get; }
-        public DefinitionFile OwnerFile { get; }
         public Definitions Definitions { get; } = new Definitions();
     }
 
     public class Definitions : IEnumerable
     {
         internal readonly List<Definition> items = new List<Definition>();
-        public Definition get_Item(string name) => items.FirstOrDefault(d => d.Name == name);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -257,7 +250,7 @@ namespace Autodesk.Revit.DB
     /// bound categories (instance binding: instances, type binding: element types), and to elements
     /// added later. Shared definitions match by GUID, others by name.
     /// </summary>
-    public class BindingMap : IEnumerable
+    public class BindingMap
     {
         private readonly Document document;
         private readonly List<KeyValuePair<Definition, ElementBinding>> map = new List<KeyValuePair<Definition, ElementBinding>>();
@@ -272,7 +265,6 @@ namespace Autodesk.Revit.DB
             document.RequireTransaction();
             if (key == null || !(item is ElementBinding binding)) throw new Exceptions.ArgumentNullException(nameof(item));
             if (Contains(key)) return false;
-            key.ParameterGroup = parameterGroup;
             var entry = new KeyValuePair<Definition, ElementBinding>(key, binding);
             map.Add(entry);
             var touched = new List<Element>();
@@ -299,7 +291,5 @@ namespace Autodesk.Revit.DB
         {
             foreach (var kv in map) AddTo(e, kv.Key, kv.Value);
         }
-
-        public IEnumerator GetEnumerator() => map.Select(kv => kv.Value).GetEnumerator();
     }
 }

@@ -116,13 +116,10 @@ namespace Autodesk.Revit.DB
     public class FormatOptions
     {
         private ForgeTypeId unit;
-        public FormatOptions() { unit = UnitTypeId.General; }
-        public FormatOptions(ForgeTypeId unitTypeId) { unit = unitTypeId; }
         public FormatOptions(ForgeTypeId unitTypeId, double accuracy) { unit = unitTypeId; Accuracy = accuracy; }
 
         public double Accuracy { get; set; } = 0.01;
         public ForgeTypeId GetUnitTypeId() => unit;
-        public void SetUnitTypeId(ForgeTypeId unitTypeId) => unit = unitTypeId;
         public DisplayUnitType DisplayUnits
         {
             get => UnitTable.Of(unit).Dut;
@@ -163,9 +160,6 @@ namespace Autodesk.Revit.DB
             options.TryGetValue(specTypeId, out var fo) ? fo.Copy() : throw new Exceptions.ArgumentException($"'{specTypeId}' is not a spec with format options.");
 
         public FormatOptions GetFormatOptions(UnitType unitType) => GetFormatOptions(SpecTypeId.FromUnitType(unitType));
-
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions formatOptions) => options[specTypeId] = formatOptions.Copy();
-        public void SetFormatOptions(UnitType unitType, FormatOptions formatOptions) => SetFormatOptions(SpecTypeId.FromUnitType(unitType), formatOptions);
 
         internal bool IsImperialLength => UnitTable.Of(options[SpecTypeId.Length].GetUnitTypeId()).Imperial;
 

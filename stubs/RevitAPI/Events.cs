@@ -26,21 +26,20 @@ namespace Autodesk.Revit.DB.Events
     {
         private readonly Document document;
         private readonly List<string> names;
-        private readonly List<ElementId> added, modified, deleted;
+        private readonly List<ElementId> added, modified;
 
         public DocumentChangedEventArgs(Document document, IList<string> transactionNames,
-            ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+            ICollection<ElementId> added, ICollection<ElementId> modified)
         {
             this.document = document;
             names = transactionNames.ToList();
-            this.added = added.ToList(); this.modified = modified.ToList(); this.deleted = deleted.ToList();
+            this.added = added.ToList(); this.modified = modified.ToList();
         }
 
         public Document GetDocument() => document;
         public IList<string> GetTransactionNames() => names.ToList();
         public ICollection<ElementId> GetAddedElementIds() => added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
     }
 }
 

@@ -31,21 +31,12 @@ namespace Autodesk.Revit.UI
         public UIApplication Application { get; set; }
     }
 
-    /// <summary>The running session; Idling is shared with UIControlledApplication of the same Application.</summary>
+    /// <summary>The running session.</summary>
     public class UIApplication
     {
         public UIApplication(RevitApp application) { Application = application; }
         public RevitApp Application { get; }
         public UIDocument ActiveUIDocument => Application.ActiveDocument == null ? null : new UIDocument(Application.ActiveDocument);
-        public IntPtr MainWindowHandle => IntPtr.Zero;
-        public event EventHandler<IdlingEventArgs> Idling
-        {
-            add => Application.Idling += value;
-            remove => Application.Idling -= value;
-        }
-
-        /// <summary>Stand-in helper: one idle pass (Idling handlers, then pending external events).</summary>
-        public void RaiseIdling() => Application.RaiseIdling();
     }
 
     /// <summary>The session during OnStartup/OnShutdown: ribbon panels and Idling.</summary>
@@ -69,9 +60,6 @@ namespace Autodesk.Revit.UI
             remove => application.Idling -= value;
         }
 
-        /// <summary>Stand-in helper: one idle pass (Idling handlers, then pending external events).</summary>
-        public void RaiseIdling() => application.RaiseIdling();
-
         /// <summary>A panel on the Add-Ins tab; a second panel of the same name throws.</summary>
         public RibbonPanel CreateRibbonPanel(string panelName)
         {
@@ -90,9 +78,7 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         /// <summary>The selection belongs to the document: every UIDocument of it shares it.</summary>
         public Selection.Selection Selection => new Selection.Selection(Document);
-        /// <summary>Stand-in record of the ids last zoomed to.</summary>
-        public ICollection<ElementId> LastShownIds => Document.ShownIds.ToList();
-        public void ShowElements(ICollection<ElementId> elementIds) => Document.ShownIds = elementIds.ToList();
+        public void ShowElements(ICollection<ElementId> elementIds) { }
     }
 
     // ---------------------------------------------------------------- ribbon
@@ -101,22 +87,19 @@ namespace Autodesk.Revit.UI
     {
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
-        public string Text { get; set; }
         public string ToolTip { get; set; }
     }
 
     public abstract class ButtonData : RibbonItemData
     {
-        protected ButtonData(string name, string text) : base(name) { Text = text; }
+        protected ButtonData(string name) : base(name) { }
         public object LargeImage { get; set; }
         public object Image { get; set; }
-        public void SetContextualHelp(ContextualHelp help) => ContextualHelp = help;
-        internal ContextualHelp ContextualHelp;
     }
 
     public class PushButtonData : ButtonData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
         {
             AssemblyName = assemblyName; ClassName = className;
         }
@@ -128,7 +111,6 @@ namespace Autodesk.Revit.UI
     {
         protected RibbonItem(string name) { Name = name; }
         public string Name { get; }
-        public string ItemText { get; set; }
         public string ToolTip { get; set; }
     }
 
@@ -141,17 +123,15 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonButton
     {
-        private ContextualHelp help;
         internal PushButton(PushButtonData data) : base(data.Name)
         {
-            ItemText = data.Text; ToolTip = data.ToolTip;
-            LargeImage = data.LargeImage; Image = data.Image; help = data.ContextualHelp;
+            ToolTip = data.ToolTip;
+            LargeImage = data.LargeImage; Image = data.Image;
             AssemblyName = data.AssemblyName; ClassName = data.ClassName;
         }
         public string AssemblyName { get; }
         public string ClassName { get; }
-        public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
-        public ContextualHelp GetContextualHelp() => help;
+        public void SetContextualHelp(ContextualHelp contextualHelp) { }
     }
 
     public class RibbonPanel
@@ -176,20 +156,16 @@ namespace Autodesk.Revit.UI
 
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType helpType, string helpPath) { HelpType = helpType; HelpPath = helpPath; }
-        public ContextualHelpType HelpType { get; set; }
-        public string HelpPath { get; set; }
+        public ContextualHelp(ContextualHelpType helpType, string helpPath) { }
     }
 
     public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
 
-    /// <summary>No dialog is shown: each call is recorded in Shown (title, main instruction).</summary>
+    /// <summary>No dialog is shown.</summary>
     public class TaskDialog
     {
-        public static List<(string Title, string MainInstruction)> Shown { get; } = new List<(string, string)>();
         public static TaskDialogResult Show(string title, string mainInstruction)
         {
-            lock (Shown) Shown.Add((title, mainInstruction));
             return TaskDialogResult.Close;
         }
     }
@@ -199,40 +175,29 @@ namespace Autodesk.Revit.UI
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
-        string GetName();
     }
 
     public enum ExternalEventRequest { Accepted = 0, Pending = 1, Denied = 2, TimedOut = 3 }
 
     /// <summary>Raise queues the handler; the host runs queued handlers on its next idle pass.</summary>
-    public class ExternalEvent : IDisposable
+    public class ExternalEvent
     {
         private static readonly List<ExternalEvent> pending = new List<ExternalEvent>();
         private readonly IExternalEventHandler handler;
-        private bool disposed;
 
         private ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
 
         public static ExternalEvent Create(IExternalEventHandler handler) =>
             new ExternalEvent(handler ?? throw new Exceptions.ArgumentNullException(nameof(handler)));
 
-        public bool IsPending { get { lock (pending) return pending.Contains(this); } }
-
         public ExternalEventRequest Raise()
         {
-            if (disposed) return ExternalEventRequest.Denied;
             lock (pending)
             {
                 if (pending.Contains(this)) return ExternalEventRequest.Pending;
                 pending.Add(this);
             }
             return ExternalEventRequest.Accepted;
-        }
-
-        public void Dispose()
-        {
-            disposed = true;
-            lock (pending) pending.Remove(this);
         }
 
         internal static void RunPending(UIApplication app)
@@ -262,8 +227,7 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 

@@ -45,7 +45,7 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             walls.SelectedFilter = new FilterItem { Name = "Walls only" };
             // The selection pseudo-category with nothing selected stores an empty id list.
             var picked = AddinModel.Bridge(new CatItem { IdInt = App.SecondCategoryId });
-            App.ActiveDocData = new DocData { OptionsVM = new global::RvLiveCoordinates.ViewModels.OptionViewModel(false, false) };
+            App.ActiveDocData = new DocData { OptionsVM = new global::RvLiveCoordinates.ViewModels.OptionViewModel(true, false) };
             MarkerService.ActiveDocument = m.Doc;
             Run(typeof(MarkerService), "GetSchemaAndEntity", new List<ParameterBridgeItem> { walls, picked });
             App.BridgeItemsByDoc.Remove(Key);
@@ -53,7 +53,7 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             Run(new App(), "OnDocumentOpened", null, new DocumentOpenedEventArgs(m.Doc));
 
             Assert.False(App.IsLoadingDocument);
-            Assert.False(App.EnabledByDoc[Key]);
+            Assert.True(App.EnabledByDoc[Key]);
             Assert.False(App.AutoUpdateByDoc[Key]);
             var back = App.BridgeItemsByDoc[Key];
             Assert.Equal(2, back.Count);
@@ -100,9 +100,10 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
         public void CsvRowsAreReadAndOtherLinesSkipped()
         {
             var csv = Path.Combine(m.Dir, "points.csv");
-            File.WriteAllText(csv, "X,Y,Z\n1.5,2,-3\n\n4;5;6.25\nnot,a,row\n");
+            // Semicolon lines may use decimal commas, as spreadsheet programs write them in many locales.
+            File.WriteAllText(csv, "X,Y,Z\n1.5,2,-3\n\n4;5;6.25\n1,5;2,25;-3\nnot,a,row\n");
             var rows = CoordinateFileReader.LoadCoordinates(csv);
-            Assert.Equal(new[] { (1.5, 2.0, -3.0), (4.0, 5.0, 6.25) }, rows.Select(r => (r.X, r.Y, r.Z)));
+            Assert.Equal(new[] { (1.5, 2.0, -3.0), (4.0, 5.0, 6.25), (1.5, 2.25, -3.0) }, rows.Select(r => (r.X, r.Y, r.Z)));
             File.WriteAllText(csv, "X,Y,Z\n");
             Assert.Empty(CoordinateFileReader.LoadCoordinates(csv));
             Assert.Null(CoordinateFileReader.LoadCoordinates(Path.Combine(m.Dir, "missing.csv")));

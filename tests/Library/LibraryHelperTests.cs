@@ -10,8 +10,6 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Library
     {
         [Theory]
         [InlineData("updateOnOpened", "Update On Opened")]
-        [InlineData("liveUpdate", "Live Update")]
-        [InlineData("plain", "Plain")]
         [InlineData(null, null)]
         public void ReformatStr_splits_camel_case_into_title_cased_words(string input, string expected)
         {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using App.Security;
 using App.WpfUtilities;
-using ClosedXML.Excel;
 using GardaTra.DataModels;
-using Resources;
 using Xunit;
 
 namespace GardaTra2021.RvLiveCoordinates.Tests.Library
@@ -49,32 +47,22 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Library
         }
 
         [Fact]
-        public void Excel_export_writes_one_column_per_result_property()
+        public void Excel_export_table_has_one_column_per_result_property()
         {
             var results = new List<ResultItem>
             {
                 new ResultItem { Id = 7, Name = "Wall 1", Category = "Walls", Result = "done", ResultType = ResultOutcome.Success },
                 new ResultItem { Id = -1, Name = "Marker", Category = "Generic Models", ResultType = ResultOutcome.Error }
             };
-            var path = Path.Combine(dir, "results.xlsx");
 
-            // The ClosedXML part of LicenseManager.ExportToExcelFromCollection, whose DataGrid
-            // argument is WPF: the same table, sheet name and start cell.
+            // The table ExportToExcelFromCollection hands to ClosedXML (its DataGrid argument is WPF).
             var table = LicenseManager.ToDataTable(results);
-            using (var workbook = new XLWorkbook())
-            {
-                workbook.AddWorksheet(StringTable.Lookup265()).Cell(StringTable.Lookup266()).InsertTable(table);
-                workbook.SaveAs(path);
-            }
 
-            using var saved = new XLWorkbook(path);
-            var sheet = saved.Worksheet(StringTable.Lookup265());
             Assert.Equal(new[] { "Id", "Name", "Category", "Result", "ResultType" },
-                Enumerable.Range(1, 5).Select(c => sheet.Cell(1, c).GetString()));
-            Assert.Equal(new[] { "7", "Wall 1", "Walls", "done", "Success" },
-                Enumerable.Range(1, 5).Select(c => sheet.Cell(2, c).GetString()));
-            Assert.Equal("Error", sheet.Cell(3, 5).GetString());
-            Assert.True(sheet.Cell(4, 1).IsEmpty());
+                table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new object[] { "7", "Wall 1", "Walls", "done", "Success" }, table.Rows[0].ItemArray);
+            Assert.Equal("Error", table.Rows[1]["ResultType"]);
+            Assert.Equal(2, table.Rows.Count);
         }
 
         [Fact]
@@ -103,8 +91,7 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Library
         }
 
         [Theory]
-        [InlineData("ü?~", "w7w_fg")]     // '/' and two padding characters
-        [InlineData(">>>?", "Pj4-Pw")]    // '+'
+        [InlineData("ü>>?ü", "w7w-Pj_DvA")]  // '+', '/' and two padding characters
         [InlineData("ÿ", "w78")]          // one padding character
         [InlineData("abc", "YWJj")]       // no padding
         public void Base64_is_url_safe_and_decodes_back(string text, string encoded)

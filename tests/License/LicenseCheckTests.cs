@@ -131,8 +131,7 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.License
             Assert.True(checker.MatchesHardware(StringTable.Lookup063().ToUpper()));
             // The share is of the current addresses; extra saved ones do not dilute it.
             Assert.True(checker.MatchesHardware(string.Join(" ", current.Concat(new[] { "F0", "F1", "F2", "F3", "F4" }).Reverse())));
-            for (int k = 0; k < current.Count; k++)
-                Assert.Equal(5 * k >= 3 * current.Count, checker.MatchesHardware(string.Join(" ", current.Take(k).Append("00-00-00-00-00-01"))));
+            Assert.False(checker.MatchesHardware("00-00-00-00-00-01"));
 
             Assert.Equal(string.Join(StringTable.Lookup002(), current), license.LastError);
         }

@@ -8,11 +8,13 @@ namespace CoordinateUpdaters
 {
     public static class CoordinateFileReader
     {
-        private static readonly char[] Separators = { ',', ';', '\t' };
+        private static readonly char[] Separators = { ';', '\t' };
 
         /// <summary>
         /// Reads one X, Y, Z row per line; lines without three numbers (a header, a blank line) are
-        /// skipped. Returns null when the file cannot be read, an empty list when it has no rows.
+        /// skipped. A line holding ';' or a tab is split on those and may use decimal commas
+        /// ("1,5;2,25;-3"); any other line is split on ','. Returns null when the file cannot be
+        /// read, an empty list when it has no rows.
         /// </summary>
         public static List<InputCoordinatesItem> LoadCoordinates(string path)
         {
@@ -29,11 +31,11 @@ namespace CoordinateUpdaters
             var items = new List<InputCoordinatesItem>();
             foreach (string line in lines)
             {
-                string[] cells = line.Split(Separators);
+                string[] cells = line.Split(line.IndexOfAny(Separators) >= 0 ? Separators : new[] { ',' });
                 if (cells.Length < 3) continue;
-                if (double.TryParse(cells[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
-                    && double.TryParse(cells[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y)
-                    && double.TryParse(cells[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
+                if (double.TryParse(cells[0].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
+                    && double.TryParse(cells[1].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double y)
+                    && double.TryParse(cells[2].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
                     items.Add(new InputCoordinatesItem(x, y, z));
             }
             return items;

@@ -269,7 +269,8 @@ namespace Filters
 			int index = viewModel.ParamBridgeCollection.IndexOf(paramBridge);
 
 			// Deep clone the ParamBridge item for the dialog to edit, and then for the result to apply or discard!
-			ParameterBridgeItem bakedParamBridge = global::App.WpfUtilities.FolderLauncher.DeepCopy(paramBridge);
+			ParameterBridgeItem bakedParamBridge = paramBridge.Clone(paramBridge);
+			bakedParamBridge.IsSelected = paramBridge.IsSelected;
 
 			ParamBridgeEditDialog dialog = new ParamBridgeEditDialog(bakedParamBridge, viewModel.ExistingFamilyTypeNames);
 			dialog.Owner = this;

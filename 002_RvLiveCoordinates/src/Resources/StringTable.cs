@@ -32,7 +32,7 @@ namespace Resources
         public static string GetText023() => "GetText023";
         public static string GetText024() => "GetText024";
         public static string GetText025() => "GetText025";
-        public static string GetText026() => "Write Coordinates";
+        public static string GetText026() => "GetText026";
         public static string GetText027() => "GetText027";
         public static string GetText028() => "GetText028";
         public static string GetText029() => "PlaceMarkers";
@@ -66,7 +66,7 @@ namespace Resources
         public static string GetText057() => "RvLiveCoordinatesSettings";
         public static string GetText058() => "GARDATRA";
         public static string GetText059() => "GetText059";
-        public static string GetText060() => "RvLiveCoordinates.xml";
+        public static string GetText060() => "GetText060";
         public static string GetText061() => "GetText061 (*.xml)|*.xml";
         public static string GetText062() => "GetText062";
         public static string GetText063() => "GetText063";

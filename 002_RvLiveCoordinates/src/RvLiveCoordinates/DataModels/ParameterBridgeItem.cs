@@ -54,7 +54,11 @@ namespace RvLiveCoordinates.DataModels
             set
             {
                 if (_selectedCat == value) return;
+                // The picked item carries the IsSelected flag that Clone, Save/Open and
+                // UpdateTargetParamsList read.
+                if (_selectedCat != null) _selectedCat.IsSelected = false;
                 _selectedCat = value;
+                if (_selectedCat != null) _selectedCat.IsSelected = true;
 
                 // Clearing the category to null keeps the current parameter lists instead of
                 // emptying them.
@@ -92,7 +96,9 @@ namespace RvLiveCoordinates.DataModels
             }
             set
             {
+                if (_selectedXParam != null) _selectedXParam.IsSelected = false;
                 _selectedXParam = value;
+                if (_selectedXParam != null) _selectedXParam.IsSelected = true;
                 OnPropertyChanged(StringTable.GetText127());
             }
         }
@@ -120,7 +126,9 @@ namespace RvLiveCoordinates.DataModels
             }
             set
             {
+                if (_selectedYParam != null) _selectedYParam.IsSelected = false;
                 _selectedYParam = value;
+                if (_selectedYParam != null) _selectedYParam.IsSelected = true;
                 OnPropertyChanged(StringTable.GetText129());
             }
         }
@@ -148,7 +156,9 @@ namespace RvLiveCoordinates.DataModels
             }
             set
             {
+                if (_selectedzParam != null) _selectedzParam.IsSelected = false;
                 _selectedzParam = value;
+                if (_selectedzParam != null) _selectedzParam.IsSelected = true;
                 OnPropertyChanged(StringTable.GetText131());
             }
         }
@@ -290,7 +300,9 @@ namespace RvLiveCoordinates.DataModels
             }
             set
             {
+                if (_selectedFilter != null) _selectedFilter.IsSelected = false;
                 _selectedFilter = value;
+                if (_selectedFilter != null) _selectedFilter.IsSelected = true;
                 OnPropertyChanged(StringTable.GetText140());
             }
         }
@@ -566,7 +578,7 @@ namespace RvLiveCoordinates.DataModels
         /// cleared at the end or later category changes would stop refreshing parameters; an
         /// exception before that leaves it set.
         /// </summary>
-        private ParameterBridgeItem Clone(ParameterBridgeItem bridge)
+        internal ParameterBridgeItem Clone(ParameterBridgeItem bridge)
         {
             // keeps the category selection from rebuilding the parameter lists
             App.IsLoadingDocument = true;
@@ -589,6 +601,7 @@ namespace RvLiveCoordinates.DataModels
 
                 MarkerTypeName = bridge.MarkerTypeName,
                 MarkerFamilyName = bridge.MarkerFamilyName,
+                SelectedIdInts = bridge.SelectedIdInts.ToList(),
 
                 Filters = new ObservableCollection<FilterItem>(bridge.Filters.ToList().DeepCopy())
             };
