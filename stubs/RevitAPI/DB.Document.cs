@@ -190,11 +190,13 @@ namespace Autodesk.Revit.DB
 
         /// <summary>
         /// Stand-in helper: a point-based instance with the given total transform (rotation and
-        /// mirror included; its origin is the location point), optionally nested in a host.
+        /// mirror included; its origin is the location point), optionally nested in a host; with a
+        /// curve, a line-based one that reports that location curve.
         /// </summary>
-        public FamilyInstance AddFamilyInstance(FamilySymbol symbol, Transform totalTransform, FamilyInstance superComponent = null)
+        public FamilyInstance AddFamilyInstance(FamilySymbol symbol, Transform totalTransform, FamilyInstance superComponent = null, Curve curve = null)
         {
-            var fi = AddNew(new FamilyInstance(this, symbol, totalTransform, new LocationPoint(totalTransform.Origin)));
+            var location = curve == null ? (Location)new LocationPoint(totalTransform.Origin) : new LocationCurve(curve);
+            var fi = AddNew(new FamilyInstance(this, symbol, totalTransform, location));
             superComponent?.AddSubComponent(fi);
             return fi;
         }

@@ -44,7 +44,7 @@ namespace Autodesk.Revit.DB
 
         public Location Location
         {
-            get => location;
+            get => IsValidObject ? location : throw new Exceptions.InvalidObjectException("The element is no longer in its document.");
             internal set { location = value; if (value != null) value.Owner = this; }
         }
 
@@ -352,7 +352,7 @@ namespace Autodesk.Revit.DB
     public class View : Element
     {
         internal View(Document document) : base(document) { categoryId = BuiltInCategory.OST_Views; }
-        public SketchPlane SketchPlane { get; internal set; }
+        public SketchPlane SketchPlane { get; set; }
     }
 
     public class Wall : Element

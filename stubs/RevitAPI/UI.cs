@@ -241,6 +241,10 @@ namespace Autodesk.Revit.Exceptions
     {
         public InvalidOperationException(string message) : base(message) { }
     }
+    public class InvalidObjectException : InvalidOperationException
+    {
+        public InvalidObjectException(string message) : base(message) { }
+    }
     public class ModificationOutsideTransactionException : InvalidOperationException
     {
         public ModificationOutsideTransactionException(string message) : base(message) { }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 using CoordinateUpdaters;
 using Operations;
 using RvLiveCoordinates.Components;
@@ -99,6 +100,49 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             var e = m.Doc.AddFamilyInstance(symbol, placement);
             foreach (var n in new[] { "X", "Y", "Z" }) e.AddParameter(n, ParameterType.Length, 0.0);
             Near(new XYZ(9, 2, 1), Write(e, AddinModel.Bridge(AddinModel.GenericModels, refType)));
+
+            // A part nested 4 ft along the host's X adds its box in the host's frame: (0,0,0)-(6,2,2) there.
+            var hostType = m.Doc.AddFamilySymbol("Host", "Type");
+            var partType = m.Doc.AddFamilySymbol("Part", "Type");
+            hostType.AddSolid(XYZ.Zero, new XYZ(2, 2, 2));
+            partType.AddSolid(XYZ.Zero, new XYZ(2, 2, 2));
+            var at = Transform.CreateTranslation(new XYZ(20, 0, 0)).Multiply(Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2));
+            var host = m.Doc.AddFamilyInstance(hostType, at);
+            m.Doc.AddFamilyInstance(partType, at.Multiply(Transform.CreateTranslation(new XYZ(4, 0, 0))), host);
+            foreach (var n in new[] { "X", "Y", "Z" }) host.AddParameter(n, ParameterType.Length, 0.0);
+            var bridge = AddinModel.Bridge(AddinModel.GenericModels, refType);
+            Near(new XYZ(19, 3, 1), Write(host, bridge));
+            Near(new XYZ(19, 3, 1), host.GetReferencePoint(bridge, out _));
+        }
+
+        [Fact]
+        public void AMirroredNestedLineInstanceTakesTheDirectionOfItsType()
+        {
+            // Mirrored across its X axis, a nested instance reports its curve turned to +Y; its type runs along its X.
+            static Transform Mirrored(XYZ origin) { var t = Transform.CreateTranslation(origin); t.BasisY = -XYZ.BasisY; return t; }
+            var rail = m.Doc.AddFamilySymbol("Rail", "Type");
+            rail.AddSolid(XYZ.Zero, new XYZ(1, 1, 1));
+            var host = m.Doc.AddFamilyInstance(m.Doc.AddFamilySymbol("Host", "Type"), Transform.Identity);
+            var mirrored = m.Doc.AddFamilyInstance(rail, Mirrored(new XYZ(10, 0, 0)), host, Line.CreateBound(new XYZ(10, 0, 0), new XYZ(10, 5, 0)));
+            foreach (var n in new[] { "X", "Y", "Z" }) mirrored.AddParameter(n, ParameterType.Length, 0.0);
+            FamilyInstance unmirrored;
+            using (var t = new Transaction(m.Doc, "place")) {
+                t.Start();
+                rail.Activate();
+                unmirrored = m.Doc.Create.NewFamilyInstance(Line.CreateBound(XYZ.Zero, new XYZ(5, 0, 0)), rail, new FilteredElementCollector(m.Doc).OfClass(typeof(Level)).First() as Level, StructuralType.NonStructural);
+                t.Commit();
+            }
+            var end = AddinModel.Bridge(AddinModel.GenericModels, ElemRefType.EndPoint);
+            Near(new XYZ(15, 0, 0), Write(mirrored, end));
+            Near(new XYZ(15, 0, 0), mirrored.GetReferencePoint(end, out _));
+
+            // With the unmirrored instance deleted, Move Items places a temporary one for another length.
+            var second = m.Doc.AddFamilyInstance(rail, Mirrored(new XYZ(30, 0, 0)), host, Line.CreateBound(new XYZ(30, 0, 0), new XYZ(30, 3, 0)));
+            using var t2 = new Transaction(m.Doc, "move");
+            t2.Start();
+            m.Doc.Delete(new List<ElementId> { unmirrored.Id });
+            Near(new XYZ(33, 0, 0), second.GetReferencePoint(end, out var created));
+            Assert.NotNull(created);
         }
 
         [Fact]

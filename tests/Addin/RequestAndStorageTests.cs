@@ -49,6 +49,11 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             MarkerService.ActiveDocument = m.Doc;
             Run(typeof(MarkerService), "GetSchemaAndEntity", new List<ParameterBridgeItem> { walls, picked });
             App.BridgeItemsByDoc.Remove(Key);
+            // A record with an empty category id is skipped; the others still load.
+            var stored = BasePoint.GetProjectBasePoint(m.Doc).GetEntity(MarkerService.GetOrCreateSchema());
+            var records = stored.Get<IList<string>>(stored.Schema.GetField(MarkerService.ListFieldName)).Append("1**0*0*X*Y*Z").ToList();
+            stored.Set<IList<string>>(stored.Schema.GetField(MarkerService.ListFieldName), records);
+            using (var t = new Transaction(m.Doc, "edit")) { t.Start(); BasePoint.GetProjectBasePoint(m.Doc).SetEntity(stored); t.Commit(); }
 
             Run(new App(), "OnDocumentOpened", null, new DocumentOpenedEventArgs(m.Doc));
 
@@ -63,6 +68,9 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Addin
             Assert.Equal(new[] { "X", "Y", "Z" }, new[] { back[0].SelectedXParam.Name, back[0].SelectedYParam.Name, back[0].SelectedZParam.Name });
             Assert.Equal(("Marker", "Small", true, "Walls only"), (back[0].MarkerFamilyName, back[0].MarkerTypeName, back[0].UseFilters, back[0].SelectedFilter.Name));
             Assert.Empty(back[1].SelectedIdInts);
+            // A bridge without a picked parameter rebuilds with none.
+            back[0].SelectedXParam = null;
+            Assert.Null(App.GetDocData().ParamBridgesVM.ParamBridgeCollection[0].SelectedXParam);
         }
 
         [Fact]

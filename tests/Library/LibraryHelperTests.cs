@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using App.WpfUtilities;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
 using Xunit;
 
 namespace GardaTra2021.RvLiveCoordinates.Tests.Library
@@ -51,6 +53,15 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Library
         {
             Assert.Equal(new[] { 0d, 4, 8, 10 }, LicenseManager.Range(0, 10, 4));
             Assert.Equal(new[] { 0d, 4, 8 }, LicenseManager.Range(0, 8, 4));
+        }
+
+        [Fact]
+        public void Detail_curves_are_drawn_flat_only_and_also_in_a_view_without_a_work_plane()
+        {
+            var doc = new Document(new Application(), "Model");
+            doc.ActiveView.SketchPlane = null;
+            LicenseManager.CreateDetailCurves(doc, new List<Curve> { Line.CreateBound(XYZ.Zero, new XYZ(5, 0, 0)), Line.CreateBound(XYZ.Zero, new XYZ(0, 0, 5)) }, true);
+            Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(DetailCurve)));
         }
 
         [Fact]

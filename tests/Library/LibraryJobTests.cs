@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using App.Core;
 using App.Security;
 using App.WpfUtilities;
 using GardaTra.DataModels;
@@ -23,12 +26,28 @@ namespace GardaTra2021.RvLiveCoordinates.Tests.Library
         public List<int> Ids { get; set; } = new List<int>();
     }
 
-    /// <summary>Job 13 (CSV and Excel export) and job 16 (cipher, XML store, Base64, copies).</summary>
+    /// <summary>Job 13 (CSV and Excel export), job 14 (progress log) and job 16 (cipher, XML store, Base64, copies).</summary>
     public class LibraryJobTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("lib-tests").FullName;
 
         public void Dispose() => Directory.Delete(dir, true);
+
+        [Fact]
+        public async Task Log_entries_from_a_worker_thread_reach_the_progress_log()
+        {
+            // The view model is made on the window's thread, which has a synchronization context.
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            LogRunViewModel viewModel;
+            try { viewModel = new LogRunViewModel(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+
+            await Task.Run(() => viewModel.StartLogging("step 1"));
+
+            Assert.True(SpinWait.SpinUntil(() => viewModel.Logs.Count == 1, 5000));
+            Assert.Equal("step 1", viewModel.Logs[0].Message);
+        }
 
         [Fact]
         public void Csv_writer_escapes_the_separator_and_writes_one_line_per_flush()

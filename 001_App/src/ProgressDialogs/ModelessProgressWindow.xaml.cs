@@ -33,10 +33,9 @@ namespace ProgressDialogs
         private string _progressMessage;
         private string _logMessage;
         /// <summary>
-        /// Static and replaced by each constructor, so the window most recently built decides where
-        /// positions are saved.
+        /// This window's own add-in context, which saves its position and owns its owner handle.
         /// </summary>
-        public static AddinLicense host;
+        public AddinLicense host;
 
         public LayoutKind CurrentPhase { get; private set; }
 
@@ -128,10 +127,13 @@ namespace ProgressDialogs
         /// </summary>
         public LayoutKind UpdateProgress(int progressValue, string progressMessage, string logMessage)
         {
-            // Reads _progressValue outside updateLock, so concurrent calls may both add to the
-            // same base.
-            var logValue = Math.Max(0, _progressValue + progressValue);
-            UpdateProgressOnUiThread(logValue, -1, progressMessage, logMessage);
+            // Reads _progressValue under updateLock, so concurrent steps each add to the latest
+            // value.
+            lock (updateLock)
+            {
+                var logValue = Math.Max(0, _progressValue + progressValue);
+                UpdateProgressOnUiThread(logValue, -1, progressMessage, logMessage);
+            }
             return CurrentPhase;
         }
 
@@ -153,7 +155,7 @@ namespace ProgressDialogs
         /// <summary>
         /// A value or maximum of -1 means "keep as is": -1 for the value advances it by one and -1
         /// for the maximum keeps the old maximum. The lock guards the shared fields against
-        /// concurrent callers; the UI thread reads them later without the lock.
+        /// concurrent callers and the UI thread, which takes and clears the messages under it.
         /// </summary>
         private void UpdateProgressOnUiThread(double progressValue, double progressMax = -1, string progressMessage = null, string logMessage = null)
         {
@@ -197,32 +199,33 @@ namespace ProgressDialogs
 
         private void UpdateProgressOnUiThread()
         {
-            progressBar.Value = _progressValue;
-            progressBar.Maximum = _progressMax;
-
-            
-            if (_progressMessage != null)
+            lock (updateLock)
             {
-                statusText.Text = _progressMessage;
-                _progressMessage = null;
+                progressBar.Value = _progressValue;
+                progressBar.Maximum = _progressMax;
+
+                if (_progressMessage != null)
+                {
+                    statusText.Text = _progressMessage;
+                    _progressMessage = null;
+                }
+
+                // A message equal to the last logged one is dropped, so repeated status text does not
+                // duplicate log lines.
+                if (_logMessage != null && _logMessage != this.lastLogMessage)
+                {
+                    var logEntry = new LogEntry { Message = _logMessage };
+                    this.viewModel.LogCollection.Add(logEntry);
+
+                    this.lastLogMessage = _logMessage; // Update the last log message
+
+                    _logMessage = null;
+                }
+
+                // Exact equality only; a value that passes the maximum leaves Cancel enabled.
+                if(_progressValue == _progressMax)
+                    cancelButton.IsEnabled = false;
             }
-
-            // A message equal to the last logged one is dropped, so repeated status text does not
-            // duplicate log lines.
-            if (_logMessage != null && _logMessage != this.lastLogMessage)
-            {
-                var logEntry = new LogEntry { Message = _logMessage };
-                this.viewModel.LogCollection.Add(logEntry);
-
-                this.lastLogMessage = _logMessage; // Update the last log message
-
-                _logMessage = null;
-            }
-
-            // Exact equality only; a value that passes the maximum leaves Cancel enabled.
-            if(_progressValue == _progressMax)
-                cancelButton.IsEnabled = false;
-
         }
 
         private void BtnStop_Click(object sender, RoutedEventArgs e)

@@ -24,10 +24,9 @@ namespace ProgressDialogs
         public string CancelText { get; set; } = StringTable.Lookup012();
         private static Guid PositionGuid = Guid.NewGuid();
         /// <summary>
-        /// Static and reassigned per instance, so the latest window's license handles position
-        /// saving.
+        /// This window's own add-in context, which saves its position and owns its owner handle.
         /// </summary>
-        public static AddinLicense host;
+        public AddinLicense host;
 
         /// <summary>
         /// Set whenever the window closes, whether by the user or through RequestClose or
@@ -58,8 +57,8 @@ namespace ProgressDialogs
 
         /// <summary>
         /// Values are absolute; a null status message keeps the previous one, while a null log
-        /// message adds no log line. Fields are not locked, so a later call can overwrite a log
-        /// message before RefreshUi runs.
+        /// message adds no log line. Each log message goes with its own RefreshUi, so a later call
+        /// does not overwrite it before it is shown.
         /// </summary>
         public void UpdateProgress(string newProgressMessage, int progressValue, string newLogMessage, int progressMax)
         {
@@ -67,15 +66,13 @@ namespace ProgressDialogs
             this.progressValue = progressValue;
             if (newProgressMessage != null)
                 statusMessage = newProgressMessage;
-            pendingLogMessage = newLogMessage;
-            this.Dispatcher.BeginInvoke(new ProgressUpdateAction(RefreshUi), DispatcherPriority.Background);
+            this.Dispatcher.BeginInvoke(new ProgressUpdateAction(() => { pendingLogMessage = newLogMessage; RefreshUi(); }), DispatcherPriority.Background);
         }
 
         public void UpdateStatus(string newLogMessage)
         {
             // Only the log message changes; the bar and status redraw with their stored values.
-            pendingLogMessage = newLogMessage;
-            this.Dispatcher.BeginInvoke(new ProgressUpdateAction(RefreshUi), DispatcherPriority.Background);
+            this.Dispatcher.BeginInvoke(new ProgressUpdateAction(() => { pendingLogMessage = newLogMessage; RefreshUi(); }), DispatcherPriority.Background);
         }
 
         public void RefreshUi()

@@ -39,9 +39,9 @@ namespace ProgressDialogs
                 subKey = Registry.CurrentUser.CreateSubKey(regSubKey);
             }
             // An unchecked or indeterminate box becomes 0, a checked one 1, stored as a DWORD
-            // under settingName.
+            // under settingName; the key is closed after the write.
             var regValue = Convert.ToInt32(doNotShowCheckBox.IsChecked.GetValueOrDefault());
-            subKey.SetValue(settingName, regValue, RegistryValueKind.DWord);
+            using (subKey) subKey.SetValue(settingName, regValue, RegistryValueKind.DWord);
             this.Close();
         }
     }

@@ -248,11 +248,11 @@ namespace CoordinateUpdaters
                     else
                     {
                         Level lev;
-                        if (!UnplaedLevelCache.TryGetValue(doc.PathName, out lev))
+                        if (!UnplaedLevelCache.TryGetValue(DocumentKeys.DocumentHelper.GetDocumentKey(doc), out lev))
                         {
                             lev = new FilteredElementCollector(doc).
                             OfClass(typeof(Level)).First() as Level;
-                            UnplaedLevelCache[doc.PathName] = lev;
+                            UnplaedLevelCache[DocumentKeys.DocumentHelper.GetDocumentKey(doc)] = lev;
                         }
                         newFam = doc.Create.NewFamilyInstance(geomLine, theColSys, lev,
                             Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
@@ -306,8 +306,10 @@ namespace CoordinateUpdaters
                 var projVecU = totalTF.OfVector(projectCurveVec).Normalize();
                 var curveVecV = totalTF.OfVector(curvePointB).Normalize();
 
-                // AngleTo is unsigned, so the rotation about Z is always positive.
+                // AngleTo is unsigned; the rotation about Z is negative when the reference
+                // direction lies clockwise of the given one.
                 var angleToFit = curveVecV.AngleTo(projVecU);
+                if (projVecU.CrossProduct(curveVecV).Z < 0) angleToFit = -angleToFit;
 
                 geomLine = geomLine.CreateTransformed(transformOffsetToFit);
                 // Rotation pivots at the shifted start point so the start stays fixed while the
@@ -371,8 +373,9 @@ namespace CoordinateUpdaters
                 {
                     var nestedelement = Elem.Document.GetElement(nestedElementid);
                     // Nested subcomponents are added recursively, so shared nested geometry may be
-                    // counted twice.
-                    solids.AddRange(CompluteSolids(nestedelement));
+                    // counted twice; their solids are brought from their own frame into this one.
+                    var nestedToHost = famInst.GetTotalTransform().Inverse.Multiply((nestedelement as FamilyInstance).GetTotalTransform());
+                    solids.AddRange(CompluteSolids(nestedelement).Select(solid => SolidUtils.CreateTransformed(solid, nestedToHost)));
                 }
             }
 

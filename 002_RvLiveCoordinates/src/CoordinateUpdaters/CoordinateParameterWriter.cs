@@ -19,7 +19,7 @@ namespace CoordinateUpdaters
         /// </summary>
         private static Options geomOp = new Options() { DetailLevel = ViewDetailLevel.Fine };
         /// <summary>
-        /// Static caches are shared by every writer instance and keyed by document path, so they
+        /// Static caches are shared by every writer instance and keyed by document, so they
         /// outlive one run; only ClearCaches empties the curve and instance caches, never the level
         /// cache.
         /// </summary>
@@ -140,7 +140,7 @@ namespace CoordinateUpdaters
 
             // The tangent at mid-parameter must be horizontal; non-planar or sloped curves return
             // null because detail curves need to lie in the view plane.
-            var tanDirection = curve.ComputeDerivatives(0.5, false).BasisX;
+            var tanDirection = curve.ComputeDerivatives(0.5, true).BasisX.Normalize();
 
             if (Math.Abs(tanDirection.Z) > 0.00001)
             {

@@ -40,7 +40,7 @@ namespace CoordinateUpdaters
         }
 
         /// <summary>
-        /// Returns the path of a shared parameter file in the user app data folder, extracting it from
+        /// Returns the path of the marker family file in the user app data folder, extracting it from
         /// resources when it is absent; the Revit setting is left as it is.
         /// </summary>
         public static string GetSharedParameterPath()

@@ -124,8 +124,11 @@ namespace Filters {
                 MessageBox.Show(message, StringTable.GetText034(), MessageBoxButton.OK, MessageBoxImage.Warning);
             } else {
                 App.IsBusy = true;
-                WriteMarkers(ActiveDocument, paramBridgeItemList);
-                App.IsBusy = false;
+                try {
+                    WriteMarkers(ActiveDocument, paramBridgeItemList);
+                } finally {
+                    App.IsBusy = false;
+                }
                 if (Results.Any()) ShowResults(Results);
             }
 
@@ -169,22 +172,24 @@ namespace Filters {
                 }
 
                 // One transaction covers all elements, so a failure rolls back every parameter
-                // write together.
-                using (Transaction trans = new Transaction(doc, App.IgnoredTransactionName)) {
-                    trans.Start();
+                // write together; the progress window is closed either way.
+                try {
+                    using (Transaction trans = new Transaction(doc, App.IgnoredTransactionName)) {
+                        trans.Start();
 
-                    PlaceMarkersOverride(paramBridgeItemList, groupedElems, isAutoProcess,
-                        out List<ElementId> newMarkerIds);
+                        PlaceMarkersOverride(paramBridgeItemList, groupedElems, isAutoProcess,
+                            out List<ElementId> newMarkerIds);
 
-                    // Marker ids returned by the writer are deleted inside the same transaction
-                    // before commit.
-                    if (newMarkerIds.Any()) doc.Delete(newMarkerIds);
+                        // Marker ids returned by the writer are deleted inside the same transaction
+                        // before commit.
+                        if (newMarkerIds.Any()) doc.Delete(newMarkerIds);
 
-                    trans.Commit();
-                }
-
-                if (!isAutoProcess) {
-                    pb.Release();
+                        trans.Commit();
+                    }
+                } finally {
+                    if (!isAutoProcess) {
+                        pb.Release();
+                    }
                 }
             }
         }

@@ -49,7 +49,8 @@ namespace Filters
 		{
 			StateSaver.TryRemoveEventMonitoringId(DocumentHelper.GetDocumentKey(App.Context.ActiveDocument));
 
-			App.ActiveDocData.Executed = true;
+			// Apply has already set it to false.
+			if(!this.ChangesApplied) App.ActiveDocData.Executed = true;
 		}
 
 		private void btnLoad_Click(object sender, RoutedEventArgs e)
@@ -165,12 +166,13 @@ namespace Filters
 
 		/// <summary>
 		/// Loaded data comes with IsSelected flags but no selected objects or commands, so both are
-		/// rebuilt here and the controls are bound to the new data.
+		/// rebuilt here and the controls, options included, are bound to the new data.
 		/// </summary>
 		private void UpdateListViewSelectedItems()
 		{
 			this.DataContext = App.ActiveDocData;
 			ParamBridgesList.DataContext = App.ActiveDocData.ParamBridgesVM;
+			OptionsPanel.DataContext = App.ActiveDocData.OptionsVM;
 			ParamBridgesViewModel viewModel = App.ActiveDocData.ParamBridgesVM;
 			foreach(ParameterBridgeItem item in App.ActiveDocData.ParamBridgesVM.ParamBridgeCollection)
 			{

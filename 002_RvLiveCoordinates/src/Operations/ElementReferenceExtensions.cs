@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
+using DocumentKeys;
 using RvLiveCoordinates;
 using RvLiveCoordinates.Components;
 using RvLiveCoordinates.DataModels;
@@ -110,12 +111,12 @@ namespace Operations
                 }
                 var p = element as FamilyInstance;
                 var ins = p.GetInsertionPoint();
-                var typeId = element.GetTypeId();
+                var typeKey = string.Format(Resources.StringTable.GetText119(), DocumentHelper.GetDocumentKey(element.Document), element.GetTypeId());
                 Transform tt;
                 // The offset from insertion point to solid-bounds centre is computed once per type
-                // and reused for every instance of it. This assumes all instances of a type share
-                // the same geometry relative to their insertion point.
-                if (!(CentroidTranslationCache.TryGetValue(typeId, out var translation)))
+                // of a document and reused for every instance of it. This assumes all instances of
+                // a type share the same geometry relative to their insertion point.
+                if (!(CentroidTranslationCache.TryGetValue(typeKey, out var translation)))
                 {
                     var outline = element.GetSolidsOutline(true);
                     if (outline == null) return null;
@@ -124,7 +125,7 @@ namespace Operations
                     var insMid = t1.Inverse.OfPoint(ins);
                     var mid2Ins = midPoint - insMid;
                     translation = Transform.CreateTranslation(mid2Ins);
-                    CentroidTranslationCache[typeId] = translation; 
+                    CentroidTranslationCache[typeKey] = translation; 
                 }
                 tt = (element as FamilyInstance).GetTotalTransform();
                 var finalT = tt.Multiply(translation);
@@ -176,7 +177,7 @@ namespace Operations
 
         static Dictionary<string, Level> LevelCache = new Dictionary<string, Level>();
         static Dictionary<string, List<Curve>> CurveCache = new Dictionary<string, List<Curve>>();
-        static Dictionary<ElementId, Transform> CentroidTranslationCache = new Dictionary<ElementId, Transform>();
+        static Dictionary<string, Transform> CentroidTranslationCache = new Dictionary<string, Transform>();
         static Dictionary<string, FamilyInstance> UnmirroredInstanceCache = new Dictionary<string, FamilyInstance>();
 
         static Curve FixMirroredCurve(this Curve curve, FamilyInstance instance, out ElementId owner)
@@ -185,9 +186,9 @@ namespace Operations
             var doc = instance.Document;
             var typeId = instance.GetTypeId();
             Curve target = null;
-            // The key combines the document path and the type id, so the same type in two open
-            // documents gets separate cache entries. Unsaved documents can share a path value.
-            var key = string.Format(Resources.StringTable.GetText119(), doc.PathName, typeId);
+            // The key combines the document key and the type id, so the same type in two open
+            // documents gets separate cache entries.
+            var key = string.Format(Resources.StringTable.GetText119(), DocumentHelper.GetDocumentKey(doc), typeId);
             if (CurveCache.TryGetValue(key, out var list)) 
             {
                 foreach (var item in list)
@@ -208,11 +209,11 @@ namespace Operations
                 var fs = doc.GetElement(typeId) as FamilySymbol;
                 var filter = new FamilyInstanceFilter(doc, typeId);
                 FamilyInstance ins;
-                if (!UnmirroredInstanceCache.TryGetValue(key, out ins))
+                if (!UnmirroredInstanceCache.TryGetValue(key, out ins) || !ins.IsValidObject)
                 {
                     // Any unmirrored instance of the same type supplies the reference orientation.
                     // It is cached per key, so later calls reuse it even if it has since been
-                    // moved or deleted.
+                    // moved; a deleted one is looked up again.
                     ins = new FilteredElementCollector(instance.Document).WherePasses(filter).Cast<FamilyInstance>().Where(x => !x.Mirrored).FirstOrDefault();
                     if (ins is object)
                     {
@@ -233,7 +234,7 @@ namespace Operations
 
                     FamilyInstance created;
                     // A line in a view-owned instance is placed in that view. Anything else is
-                    // placed on the first level found, which is cached per document path.
+                    // placed on the first level found, which is cached per document.
                     if (curve is Line l && viewId != ElementId.InvalidElementId && viewId != null)
                     {
                         var v = doc.GetElement(viewId) as View;
@@ -241,10 +242,10 @@ namespace Operations
                     }
                     else
                     {
-                        if (!LevelCache.TryGetValue(doc.PathName, out var level))
+                        if (!LevelCache.TryGetValue(DocumentHelper.GetDocumentKey(doc), out var level))
                         {
                             level = new FilteredElementCollector(doc).OfClass(typeof(Level)).First() as Level;
-                            LevelCache[doc.PathName] = level;
+                            LevelCache[DocumentHelper.GetDocumentKey(doc)] = level;
                         }
                         // Placing a new instance needs an open transaction. Its id is returned
                         // through owner so the caller can remove or keep it.
@@ -291,10 +292,10 @@ namespace Operations
                 var t1 = Transform.CreateTranslation(mov); 
                 var dirStd = totalT.OfVector(stdVector).Normalize();
                 var dirTar = totalT.OfVector(tarVector).Normalize();
-                // AngleTo is unsigned, in the range 0 to pi, so the rotation below always turns
-                // counterclockwise about world Z. The turn only reaches the target direction when
-                // that direction lies counterclockwise of the current one.
+                // AngleTo is unsigned, in the range 0 to pi; the turn about world Z is clockwise
+                // (negative) when the target direction lies clockwise of the current one.
                 var angle = dirTar.AngleTo(dirStd);
+                if (dirStd.CrossProduct(dirTar).Z < 0) angle = -angle;
                 curve = curve.CreateTransformed(t1);
                 // Rotate about the already translated start point, so the start stays put and only
                 // the end moves.
@@ -350,13 +351,14 @@ namespace Operations
                 }
             }
             // Nested subcomponents contribute their own solids, recursively, so the outline covers
-            // the whole assembly.
+            // the whole assembly; they are brought from their own frame into this instance's.
             if (element is FamilyInstance ff)
             {
                 foreach (var i in ff.GetSubComponentIds())
                 {
                     var sc = element.Document.GetElement(i);
-                    solids.AddRange(sc.GetSolids());
+                    var toHost = ff.GetTotalTransform().Inverse.Multiply((sc as FamilyInstance).GetTotalTransform());
+                    solids.AddRange(sc.GetSolids().Select(solid => SolidUtils.CreateTransformed(solid, toHost)));
                 }
             }
             

@@ -299,8 +299,8 @@ internal class App : IExternalApplication {
             // the filter values at their defaults.
             var subs = iBrString.Split(fExSep);
 
-            // int.Parse throws on a malformed record; nothing here catches it, so
-            // IsLoadingDocument stays true and loading stops.
+            // A record with a malformed or empty number is skipped; the others still load.
+            try {
             var item = new ParameterBridgeItem {
                 Enabled = Convert.ToBoolean(int.Parse(subs[0])),
                 SelectedCat = new CatItem {
@@ -346,6 +346,8 @@ internal class App : IExternalApplication {
             }
 
             iBrItems.Add(item);
+            } catch (FormatException) {
+            }
             }
             // Only the parsing loop is flagged as loading; the writes below run with the flag
             // cleared.

@@ -17,6 +17,7 @@ namespace App.Core
         private ICommand _runCommand;
         private string _statusText;
         private ObservableBuffer<LogEntry> _logs;
+        private readonly TaskScheduler uiScheduler;
 
         public ICommand RunCommand
         {
@@ -55,6 +56,8 @@ namespace App.Core
         // constructor
         public LogRunViewModel()
         {
+            // The scheduler of the creating (UI) thread, which StartLogging posts to from any thread.
+            uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             StatusText = StringTable.Lookup286();
             RunCommand = new DelegateCommand(new Action(Cancel));
             Logs = new ObservableBuffer<LogEntry>();
@@ -63,9 +66,6 @@ namespace App.Core
         // adds the message to the log on the thread that created this view model
         public void StartLogging(string message)
         {
-            // Must be called on the UI thread: FromCurrentSynchronizationContext throws when the
-            // calling thread has no synchronization context.
-            TaskScheduler uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             // Queues the add instead of running it now, so entries appear in call order but only
             // once the UI thread is free.
             Task.Factory.StartNew(

@@ -124,14 +124,16 @@ namespace App.Windowing
         /// </summary>
         public bool UpdateProgress(string text, int current, int total)
         {
-            if (progressWindow == null) return false;
+            // Read once: the window thread nulls the field when the user closes the window.
+            var window = progressWindow;
+            if (window == null) return false;
 
             progressMax = total;
             progressValue = current;
             subText = text;
 
             // Returns bool for cancellation state (bAbort = false/true)
-            progressWindow.Update(text, progressValue, progressMax);
+            window.Update(text, progressValue, progressMax);
             return IsProgressCanceled();
         }
 
@@ -226,10 +228,11 @@ namespace App.Windowing
         {
             Debug.WriteLine(StringTable.Lookup115());
 
-            if (resultWindow == null) return false;
+            var window = resultWindow;
+            if (window == null) return false;
             resultCounter++;
 
-            resultWindow.UpdateProgress(subText, resultLimit, resultCounter, progressMax, progressValue);
+            window.UpdateProgress(subText, resultLimit, resultCounter, progressMax, progressValue);
             return IsResultCanceled();
         }
 
@@ -243,7 +246,8 @@ namespace App.Windowing
         /// <param name="updateSubText">also pass the subtext to the window</param>
         public bool UpdateResult(string text, int current, int total, bool updateSubText = true)
         {
-            if (resultWindow == null) return false;
+            var window = resultWindow;
+            if (window == null) return false;
 
             // Do not update just everytime, improves performance
             if (total < 300 || current % (total / 100) == 0)
@@ -252,7 +256,7 @@ namespace App.Windowing
                 progressValue = current;
                 subText = text;
 
-                resultWindow.UpdateProgress(subText, resultLimit, resultCounter, progressMax, progressValue);
+                window.UpdateProgress(subText, resultLimit, resultCounter, progressMax, progressValue);
 
             }
 
@@ -273,17 +277,19 @@ namespace App.Windowing
         {
             // Skips repeated text, but lastStatus is never assigned here, so only a null text is
             // filtered out.
-            if (resultWindow == null || text == lastStatus) return;
+            var window = resultWindow;
+            if (window == null || text == lastStatus) return;
 
-            resultWindow.SetStatus(text);
+            window.SetStatus(text);
         }
 
 
         public void RefreshResult()
         {
-            if (resultWindow != null)
+            var window = resultWindow;
+            if (window != null)
             {
-                resultWindow.ShowCompleted();
+                window.ShowCompleted();
             }
         }
 
@@ -316,9 +322,11 @@ namespace App.Windowing
             // flag is read.
             DoEvents();
 
-            if (progressWindow.CancelRequested)
+            // A window closed meanwhile (the field is then null) asks for no cancel.
+            var window = progressWindow;
+            if (window != null && window.CancelRequested)
             {
-                progressWindow.RefreshCancelLabel();
+                window.RefreshCancelLabel();
                 return true;
             }
             return false;
@@ -329,9 +337,10 @@ namespace App.Windowing
         {
             DoEvents();
 
-            if (resultWindow.ViewModel.IsDone)
+            var window = resultWindow;
+            if (window != null && window.ViewModel.IsDone)
             {
-                resultWindow.ShowToggleLabel();
+                window.ShowToggleLabel();
                 return true;
             }
             return false;

@@ -1341,7 +1341,7 @@ namespace App.WpfUtilities
             if (c == null)
                 return null;
 
-            var direction = c.ComputeDerivatives(0.5, false).BasisX;
+            var direction = c.ComputeDerivatives(0.5, true).BasisX.Normalize();
             // Only curves lying flat in the XY plane at their midpoint tangent are drawn. Others
             // return null here, while the list version skips them without any notice.
             if (Math.Abs(direction.Z) > 1e-5)
@@ -1371,13 +1371,12 @@ namespace App.WpfUtilities
         // Create detail curves
         public static void CreateDetailCurves(Document doc, List<Curve> curves, bool commit)
         {
-            // planeZ is never used. A view without a sketch plane throws here before any curve is
-            // added.
-            double planeZ = doc.ActiveView.SketchPlane.GetPlane().Origin.Z;
+            // planeZ is never used; a view without a sketch plane gives null.
+            double? planeZ = doc.ActiveView.SketchPlane?.GetPlane().Origin.Z;
             var curveArray = new CurveArray();
             foreach (var c in curves)
             {
-                var direction = c.ComputeDerivatives(0.5, false).BasisX;
+                var direction = c.ComputeDerivatives(0.5, true).BasisX.Normalize();
                 if (Math.Abs(direction.Z) > 1e-5)
                 {
                     continue;
@@ -1497,10 +1496,10 @@ namespace App.WpfUtilities
             string subKeyName = AddinLicense.SearchPaths.First();
             try
             {
-                // This key is opened writable and never disposed, unlike the read path above. Only
-                // value names that already exist under the key are changed. Names in keyNames that
-                // are not present are not created.
-                RegistryKey userRoot = Registry.CurrentUser.OpenSubKey(subKeyName, true);
+                // This key is opened writable and disposed at the end. Only value names that
+                // already exist under the key are changed. Names in keyNames that are not present
+                // are not created.
+                using RegistryKey userRoot = Registry.CurrentUser.OpenSubKey(subKeyName, true);
                 if (userRoot != null)
                 {
                     var valueNames = userRoot.GetValueNames();

@@ -79,17 +79,16 @@ namespace App.WpfUtilities
                 {
                     DependencyObject child = VisualTreeHelper.GetChild(a, i);
 
-                    // A child that is not of type A is represented by its first inner element of
-                    // type A.
-                    A? child_asA = child as A
-                                   ?? child.FindFirstDescendant<A>();
+                    // A child of type A is added; the search goes on through every child's subtree,
+                    // so all inner elements of type A are found.
+                    A? child_asA = child as A;
 
                     if (child_asA != null)
                     {
                         retList.Add(child_asA);
                     }
 
-                    retList.AddRange(child_asA!.FindDescendants<A>() ?? new List<A>());
+                    retList.AddRange(child.FindDescendants<A>() ?? new List<A>());
                 }
 
                 return retList;

@@ -70,7 +70,7 @@ namespace RvLiveCoordinates.DataModels
             {
                 // Each saved bridge is rebuilt against the current categories. Selections are
                 // looked up in the new bridge's own lists, so the chosen objects are members of
-                // those lists. A value with no match becomes null.
+                // those lists. A value with no match, or none saved, becomes null.
                 foreach (var bridge in savedBridges)
                 {
                     var newBridge = new ParameterBridgeItem(catData);
@@ -81,10 +81,10 @@ namespace RvLiveCoordinates.DataModels
                     newBridge.SelectedIdInts = bridge.SelectedIdInts;
                     newBridge.SelectedBasePoint = newBridge.BasePoints.Where(x => x == bridge.SelectedBasePoint).FirstOrDefault();
                     newBridge.SelectedElemRef = newBridge.ElemRefTypes.Where(x => x == bridge.SelectedElemRef).FirstOrDefault();
-                    newBridge.SelectedCat = newBridge.CatCollection.Where(x => x.IdInt == bridge.SelectedCat.IdInt).FirstOrDefault();
-                    newBridge.SelectedXParam = newBridge.XParams.Where(x => x.Name == bridge.SelectedXParam.Name).FirstOrDefault();
-                    newBridge.SelectedYParam = newBridge.YParams.Where(x => x.Name == bridge.SelectedYParam.Name).FirstOrDefault();
-                    newBridge.SelectedZParam = newBridge.ZParams.Where(x => x.Name == bridge.SelectedZParam.Name).FirstOrDefault();
+                    newBridge.SelectedCat = newBridge.CatCollection.Where(x => x.IdInt == bridge.SelectedCat?.IdInt).FirstOrDefault();
+                    newBridge.SelectedXParam = newBridge.XParams.Where(x => x.Name == bridge.SelectedXParam?.Name).FirstOrDefault();
+                    newBridge.SelectedYParam = newBridge.YParams.Where(x => x.Name == bridge.SelectedYParam?.Name).FirstOrDefault();
+                    newBridge.SelectedZParam = newBridge.ZParams.Where(x => x.Name == bridge.SelectedZParam?.Name).FirstOrDefault();
                     if (bridge.SelectedFilter != null)
                         newBridge.SelectedFilter = newBridge.Filters.Where(x => x.Name == bridge.SelectedFilter.Name).FirstOrDefault();
 
